@@ -605,6 +605,7 @@ namespace TromboneChampAccessibility
             _japanese["ui_cancel"] = "キャンセル";
             _japanese["ui_confirm"] = "確認する";
             _japanese["ui_delete"] = "消去";
+            _japanese["ui_options"] = "その他のオプション";
             _japanese["ui_no"] = "いいえ";
             _japanese["ui_yes"] = "はい";
 
@@ -799,6 +800,7 @@ namespace TromboneChampAccessibility
             _spanish["ui_cancel"] = "Cancelar";
             _spanish["ui_confirm"] = "Confirmar";
             _spanish["ui_delete"] = "Borrar";
+            _spanish["ui_options"] = "Más opciones";
             _spanish["ui_no"] = "No";
             _spanish["ui_yes"] = "Sí";
 
@@ -993,6 +995,7 @@ namespace TromboneChampAccessibility
             _french["ui_cancel"] = "Annuler";
             _french["ui_confirm"] = "Confirmer";
             _french["ui_delete"] = "Supprimer";
+            _french["ui_options"] = "Plus d'options";
             _french["ui_no"] = "Non";
             _french["ui_yes"] = "Oui";
 
@@ -1187,6 +1190,7 @@ namespace TromboneChampAccessibility
             _italian["ui_cancel"] = "Cancellare";
             _italian["ui_confirm"] = "Confermare";
             _italian["ui_delete"] = "Eliminare";
+            _italian["ui_options"] = "Altre opzioni";
             _italian["ui_no"] = "NO";
             _italian["ui_yes"] = "SÌ";
 
@@ -1381,6 +1385,7 @@ namespace TromboneChampAccessibility
             _portuguese["ui_cancel"] = "Cancelar";
             _portuguese["ui_confirm"] = "Confirmar";
             _portuguese["ui_delete"] = "Excluir";
+            _portuguese["ui_options"] = "Mais opções";
             _portuguese["ui_no"] = "Não";
             _portuguese["ui_yes"] = "Sim";
 
@@ -1575,6 +1580,7 @@ namespace TromboneChampAccessibility
             _traditionalChinese["ui_cancel"] = "取消";
             _traditionalChinese["ui_confirm"] = "確認";
             _traditionalChinese["ui_delete"] = "刪除";
+            _traditionalChinese["ui_options"] = "更多選項";
             _traditionalChinese["ui_no"] = "不";
             _traditionalChinese["ui_yes"] = "是的";
 
@@ -1769,6 +1775,7 @@ namespace TromboneChampAccessibility
             _korean["ui_cancel"] = "취소";
             _korean["ui_confirm"] = "확인하다";
             _korean["ui_delete"] = "삭제";
+            _korean["ui_options"] = "추가 옵션";
             _korean["ui_no"] = "아니요";
             _korean["ui_yes"] = "예";
 
@@ -1884,6 +1891,7 @@ namespace TromboneChampAccessibility
             Add("ui_yes", "Yes", "Ja", "是");
             Add("ui_no", "No", "Nein", "否");
             Add("ui_delete", "Delete", "Loeschen", "删除");
+            Add("ui_options", "More options", "Weitere Optionen", "更多选项");
             Add("settings_not_found", "No settings found", "Keine Einstellungen gefunden", "没有可用设置");
             Add("input_start_of_line", "Start of line", "Zeilenanfang", "行首");
             Add("input_end_of_line", "End of line", "Zeilenende", "行尾");

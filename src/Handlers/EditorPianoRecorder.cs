@@ -216,7 +216,7 @@ namespace TromboneChampAccessibility.Handlers
             // either end of the list.
             int index = c.currently_selected_note_index >= 0 ? c.currently_selected_note_index : 0;
             index = (index + direction + c.list_allnotes.Count) % c.list_allnotes.Count;
-            SelectNative(c, index);
+            SelectNative(c, index); selectedNote = index;
             SingleNoteController note = c.list_allnotes[index].note_controller; if (note == null) return;
             float start = note.rectTransform_parent.anchoredPosition.y, end = start + note.rectTransform_dottwo.anchoredPosition.y;
             // A nonzero end offset means the note slides, so both its start and end pitch are

@@ -640,6 +640,7 @@ namespace TromboneChampAccessibility.Handlers {
                     case Command.SetSelectionStart: controller.setSelectionMarker(-2); break;
                     case Command.SetSelectionEnd: controller.setSelectionMarker(-1); break;
                     case Command.ClearSelection: controller.clickClearSelectionMarkers(false); break;
+                    case Command.DeleteBetweenSelectionMarkers: controller.clickDeleteBetweenMarkers(); break;
                     case Command.MovePlayheadToSelectedObject: MovePlayheadToSelectedObject(controller); break;
                     case Command.LoadAudio:
                         // Loading audio opens a file picker, so browse mode is turned off. Jukebox

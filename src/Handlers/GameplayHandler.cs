@@ -226,7 +226,7 @@ namespace TromboneChampAccessibility.Handlers
         public static bool IsAutoPlayActive => _mode == PlayMode.AutoPlay;
 
         // 自定义 easing
-        private static float EaseInOutVal(float t, float b, float c, float d)
+        internal static float EaseInOutVal(float t, float b, float c, float d)
         {
             t = t / (d / 2);
             if (t < 1) return c / 2 * t * t + b;
@@ -755,7 +755,7 @@ namespace TromboneChampAccessibility.Handlers
                 if (lyricPos == null || lyricTxt == null || lyricPos.Count == 0 || lyricPos.Count != lyricTxt.Count)
                     return;
 
-                float beatPos = GetCurrentBeat();
+                float beatPos = GetCurrentBeat(_gc);
 
                 // Every lyric whose beat has passed is spoken, in order, so several lyrics can be
                 // read in a single frame after a skip.
@@ -771,7 +771,7 @@ namespace TromboneChampAccessibility.Handlers
             catch { }
         }
 
-        private float GetCurrentBeat()
+        internal static float GetCurrentBeat(GameController _gc)
         {
             RectTransform nh = _noteholderrField?.GetValue(_gc) as RectTransform;
             if (nh == null) return 0f;

@@ -238,7 +238,7 @@ namespace TromboneChampAccessibility.Handlers
         {
             int key = GetPreferredPianoIndex();
             if (key < 0) { _currentPianoIndex = -1; return; }
-            if (_currentPianoIndex != key)
+            if (_currentPianoIndex != key || Input.GetKeyDown(PianoKeys[key]))
             {
                 _currentPianoIndex = key;
                 _targetPitchY = PianoPitch(gc, key);

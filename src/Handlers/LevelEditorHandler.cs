@@ -544,7 +544,7 @@ namespace TromboneChampAccessibility.Handlers
                 ScreenReader.SayQueued(Loc.Get("editor_improvzone_info", selected + 1, _controller.list_allimprovzones.Count,
                     zone._position.ToString("F2"), zone._length.ToString("F2"),
                     _controller.convertBeatToTimestamp(zone._position).ToString("F2"),
-                    _controller.convertBeatToTimestamp(zone._length).ToString("F2")));
+                    _controller.convertBeatToTimestamp(zone._position + zone._length).ToString("F2")));
             }
             else if (Mathf.Abs(zone._position - _lastImprovzonePosition) > 0.0001f)
             {

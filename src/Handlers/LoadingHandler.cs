@@ -1,5 +1,4 @@
 using System;
-using TromboneChampAccessibility.Accessibility.Services;
 
 namespace TromboneChampAccessibility.Handlers
 {

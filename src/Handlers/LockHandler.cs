@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
-using TromboneChampAccessibility.Accessibility.Services;
 
 namespace TromboneChampAccessibility.Handlers
 {

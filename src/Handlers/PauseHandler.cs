@@ -3,7 +3,6 @@ using System.Globalization;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
-using TromboneChampAccessibility.Accessibility.Services;
 
 namespace TromboneChampAccessibility.Handlers
 {

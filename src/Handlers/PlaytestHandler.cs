@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using TromboneChampAccessibility.Accessibility.Services;
 
 namespace TromboneChampAccessibility.Handlers
 {

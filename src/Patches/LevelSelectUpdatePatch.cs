@@ -30,6 +30,7 @@ namespace TromboneChampAccessibility.Patches
                 LevelSelectHandler.ConsumeEscapeForThisFrame = false;
                 return false; // skip Update — ESC was already consumed by sub-mode close
             }
+            if (EscapeGuard.Consumed) return false; // a key the handler consumed this frame (popup, leaderboard) is not the game's too
             // Enforce complete input lockdown while the Collection tile is opening
             if (LevelSelectHandler.IsCollectionOpenInputGuardActive)
             {

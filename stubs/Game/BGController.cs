@@ -1,0 +1,12 @@
+// Stand-in for the game's BGController (the background behind the play area).
+using System.Runtime.CompilerServices;
+using UnityEngine;
+
+public partial class BGController : MonoBehaviour
+{
+    public GameObject fullbgobject;
+    public bool freeplay_bg_shown;
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void toggleFreeplayBG() { freeplay_bg_shown = !freeplay_bg_shown; }
+}

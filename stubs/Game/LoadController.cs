@@ -1,0 +1,8 @@
+// Stand-in for the game's LoadController (loading screen with a fact text).
+using UnityEngine;
+using UnityEngine.UI;
+
+public partial class LoadController : MonoBehaviour
+{
+    public Text facttext;
+}
