@@ -661,6 +661,7 @@ namespace TromboneChampAccessibility
             // With no options the count is 1, so any change wraps to index 0.
             int count = def.DropdownOptions != null ? def.DropdownOptions.Count : 1;
             var drop = GetDropdownControl(def.ControlFieldName);
+            SettingsScanner.RefreshPresentation(_hc, def);
             int current = drop != null ? drop.value : def.CurrentIndex;
             int newVal = current + dir;
             // Wraps at both ends: with 4 options, Left from 0 goes to 3 and Right from 3 goes to

@@ -442,7 +442,7 @@ namespace TromboneChampAccessibility
                     CategoryKey            = entry.CategoryKey,
                     // Actions: ActionLabelKey holds the row's own localization key.
                     // Controls: LabelLocKey override + per-ControlField auto-map.
-                    LabelLocalizationKey   = (entry.Type == SettingType.Action)
+                    LabelLocalizationKey   = (entry.ActionLabelKey != null)
                                                 ? entry.ActionLabelKey
                                                 : EffectiveLabelKey(entry),
                     Description            = ReadGameLocalized(hc, LookupDescriptionKey(entry.ControlField)),
@@ -613,7 +613,7 @@ namespace TromboneChampAccessibility
                     }
 
                     var langIndexField = typeof(HomeController).GetField("previous_language_index", Flags);
-                    if (langIndexField != null)
+                    if (langIndexField != null && !((typeof(HomeController).GetField("language_popup_fullobj", Flags)?.GetValue(hc) as GameObject)?.activeInHierarchy ?? false))
                         def.CurrentIndex = (int)langIndexField.GetValue(hc);
                     return;
                 }

@@ -41,16 +41,14 @@ public partial class CharSelectController_new : MonoBehaviour
     public void clickTrombButton(int i) { if (!Locked(all_tromb_button_controllers, i)) chosen_color = i; }
     public void clickSfxButton(int i) { if (!Locked(all_sfx_buttons, i)) chosen_soundpack = i; }
 
-    public void clickVibeButton(int i)
-    {
-        for (int j = 0; all_vibe_buttons != null && j < all_vibe_buttons.Length; j++)
-            if (all_vibe_buttons[j] != null) all_vibe_buttons[j].is_selected = j == i;
-    }
+    // The clicked box becomes the selected one of its group.
+    public void clickVibeButton(int i) { SelectOnly(all_vibe_buttons, i); }
+    public void clickExtraButton(int i) { SelectOnly(all_extras_buttons, i); }
 
-    public void clickExtraButton(int i)
+    private static void SelectOnly(CharSelectCheckboxController[] boxes, int i)
     {
-        if (all_extras_buttons != null && i >= 0 && i < all_extras_buttons.Length && all_extras_buttons[i] != null)
-            all_extras_buttons[i].is_selected = !all_extras_buttons[i].is_selected;
+        for (int j = 0; boxes != null && j < boxes.Length; j++)
+            if (boxes[j] != null) boxes[j].is_selected = j == i;
     }
 
     private static bool Locked(CharSelectButtonController[] buttons, int i)

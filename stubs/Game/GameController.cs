@@ -47,7 +47,6 @@ public partial class GameController : MonoBehaviour
     public bool level_finished;
     public int totalscore;
     public float restarttimer;
-    public float mousesensitivity = 1f;
 
     // One frame of the song: the music clock, the chart under the pointer, the pointer, the toot.
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -104,12 +103,13 @@ public partial class GameController : MonoBehaviour
             if (beat >= last[0] + last[1]) level_finished = true;
         }
 
-        // The mouse moves the pointer unless the controller mode has it.
-        if (!controllermode && pointer != null)
+        // Mouse movement moves the pointer unless the controller mode has it.
+        float mouse = Input.GetAxis("Mouse Y");
+        if (!controllermode && pointer != null && mouse != 0f)
         {
             RectTransform rt = pointer.transform as RectTransform;
             Vector3 pos = rt.anchoredPosition3D;
-            pos.y = Mathf.Clamp(pos.y + Input.GetAxis("Mouse Y") * mousesensitivity, -vbounds, vbounds);
+            pos.y = Mathf.Clamp(pos.y + mouse, -vbounds, vbounds);
             rt.anchoredPosition3D = pos;
         }
 

@@ -90,15 +90,15 @@ public partial class HomeController : MonoBehaviour
     private static void Show(GameObject go, bool on) { if (go != null) go.SetActive(on); }
 
     // Main menu buttons
-    [MethodImpl(MethodImplOptions.NoInlining)] public void btnclick1() { Ran(); }
-    [MethodImpl(MethodImplOptions.NoInlining)] public void btnclick2() { Ran(); }
-    [MethodImpl(MethodImplOptions.NoInlining)] public void btnclick3() { Ran(); }
-    [MethodImpl(MethodImplOptions.NoInlining)] public void btnclick4() { Ran(); }
-    [MethodImpl(MethodImplOptions.NoInlining)] public void btnclick5() { Ran(); }
-    [MethodImpl(MethodImplOptions.NoInlining)] public void btnclick6() { Ran(); }
+    public void btnclick1() { Ran(); }
+    public void btnclick2() { Ran(); }
+    public void btnclick3() { Ran(); }
+    public void btnclick4() { Ran(); }
+    public void btnclick5() { Ran(); }
+    public void btnclick6() { Ran(); }
     public void btnclick7() { Ran(); Show(fullsettingspanel, true); }
-    [MethodImpl(MethodImplOptions.NoInlining)] public void btnclick8() { Ran(); }
-    [MethodImpl(MethodImplOptions.NoInlining)] public void btnclick_leveleditor() { Ran(); }
+    public void btnclick8() { Ran(); }
+    public void btnclick_leveleditor() { Ran(); }
     private void hoverbtn(int index, bool hover)
     {
         if (hover) hovered_button = index;

@@ -31,8 +31,8 @@ public partial class LevelEditorController : MonoBehaviour
     }
 
     // ---- public state ----
-    public float lvl_tempo = 120f;
-    public float lvl_endpoint = 32f;
+    public float lvl_tempo;
+    public float lvl_endpoint;
     public float current_beat;
     public float current_time_interval = 1f;
     public float current_editor_length = 1f;

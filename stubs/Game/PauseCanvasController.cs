@@ -44,9 +44,8 @@ public partial class PauseCanvasController : MonoBehaviour
         if (box_audio_settings != null) box_audio_settings.SetActive(true);
     }
 
-    public void closeAudioSettings(bool save)
+    public void closeAudioSettings(bool animate)
     {
-        if (save) applyVolumeSettings();
         if (box_audio_settings != null) box_audio_settings.SetActive(false);
     }
 

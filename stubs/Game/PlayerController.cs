@@ -11,16 +11,16 @@ public partial class PlayerController : MonoBehaviour
     public bool playing_note;
     public float trombone_volume_current;
     public AudioSource trombone_audiosource;
-    public float mousesensitivity = 1f;
 
-    // The player's own steering: the mouse moves the dot within the play area.
+    // The player's own steering: mouse movement moves the dot within the play area.
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void doMovementControl()
     {
-        if (my_playerdot == null || scenevariables == null) return;
+        float mouse = Input.GetAxis("Mouse Y");
+        if (my_playerdot == null || scenevariables == null || mouse == 0f) return;
         Vector3 pos = my_playerdot.transform.localPosition;
         float bound = scenevariables.vbounds + scenevariables.outerbuffer;
-        pos.y = Mathf.Clamp(pos.y + Input.GetAxis("Mouse Y") * mousesensitivity, -bound, bound);
+        pos.y = Mathf.Clamp(pos.y + mouse, -bound, bound);
         my_playerdot.transform.localPosition = pos;
     }
 }

@@ -64,7 +64,8 @@ namespace SimpleFileBrowser
             browser.filenameInputField.text = "";
             browser.gameObject.SetActive(true);
             IsOpen = true;
-            browser.CurrentPath = initialPath ?? browser.m_currentPath ?? Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
+            browser.CurrentPath = initialPath ?? (Directory.Exists(browser.m_currentPath) ? browser.m_currentPath
+                : Environment.GetFolderPath(Environment.SpecialFolder.UserProfile));
             return true;
         }
 
