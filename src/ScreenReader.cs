@@ -1,6 +1,3 @@
-using System;
-using MelonLoader;
-
 namespace TromboneChampAccessibility
 {
     /// <summary>
@@ -9,21 +6,11 @@ namespace TromboneChampAccessibility
     /// </summary>
     public static class ScreenReader
     {
-        /// <summary>
-        /// Queues the text behind whatever is being spoken. Null or empty text is skipped. A failing
-        /// screen-reader bridge is logged and never reaches the handler that spoke.
-        /// </summary>
+        /// <summary>Queues the text behind whatever is being spoken. Null or empty text is skipped.</summary>
         public static void SayQueued(string text)
         {
             if (string.IsNullOrEmpty(text)) return;
-            try
-            {
-                DavyKager.Tolk.Output(text, false);
-            }
-            catch (Exception ex)
-            {
-                MelonLogger.Msg($"[ScreenReader] Output failed: {ex.Message}");
-            }
+            DavyKager.Tolk.Output(text, false);
         }
     }
 }

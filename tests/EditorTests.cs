@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 using TromboneChampAccessibility;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -13,22 +12,9 @@ namespace Tests
     /// <summary>The level editor (issue 10): the mod's editor handlers over the stand-in editor.</summary>
     public class EditorTests : ModTest
     {
-        const BindingFlags Any = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+        static T Add<T>(string name, GameObject parent = null) where T : Component => Obj(name, parent).AddComponent<T>();
 
-        static void Set(object o, string field, object value) => o.GetType().GetField(field, Any).SetValue(o, value);
-        static void Call(object o, string method, params object[] args) => o.GetType().GetMethod(method, Any).Invoke(o, args);
-
-        static GameObject Obj(string name, Transform parent = null, bool active = true)
-        {
-            var go = new GameObject(name);
-            if (parent != null) go.transform.SetParent(parent);
-            go.SetActive(active);
-            return go;
-        }
-
-        static T Add<T>(string name, Transform parent = null) where T : Component => Obj(name, parent).AddComponent<T>();
-
-        static Text Label(string text, Transform parent)
+        static Text Label(string text, GameObject parent)
         {
             Text t = Add<Text>("Text", parent);
             t.text = text;
@@ -36,7 +22,7 @@ namespace Tests
         }
 
         /// <summary>A button wired (as the scene's inspector would) to an editor method; y orders it on screen.</summary>
-        static Button Btn(Transform parent, float y, UnityEngine.Object target, string method, object arg = null)
+        static Button Btn(GameObject parent, float y, UnityEngine.Object target, string method, object arg = null)
         {
             Button b = Add<Button>(method, parent);
             b.transform.position = new Vector3(0f, y, 0f);
@@ -46,17 +32,18 @@ namespace Tests
             return b;
         }
 
-        static void Heard(params string[] texts)
+        /// <summary>Each of these was spoken, among whatever else was.</summary>
+        static void AssertSaid(params string[] texts)
         {
             foreach (string t in texts) Assert.True(Said(t), "not spoken: " + t + "\nspoken: " + string.Join(" | ", Spoken));
         }
 
         /// <summary>A control on a row of its own beside its label.</summary>
-        static T Row<T>(string label, Transform parent) where T : Component
+        static T Row<T>(string label, GameObject parent) where T : Component
         {
             GameObject row = Obj(label + "Row", parent);
-            Label(label, row.transform);
-            return Add<T>(label, row.transform);
+            Label(label, row);
+            return Add<T>(label, row);
         }
 
         static void Hold(KeyCode modifier, params KeyCode[] keys)
@@ -95,7 +82,7 @@ namespace Tests
             LevelEditorController c = Editor(0f, 2f);
             GameObject undo = Obj("UndoPopup", null, false);
             Set(c, "undo_popup", undo);
-            Set(c, "txt_undo_popup", Label("Undid improv zone", undo.transform));
+            Set(c, "txt_undo_popup", Label("Undid improv zone", undo));
             Text srank = Label("---", null), absmax = Label("---", null), file = Label("", null);
             Set(c, "val_info_maxscore_srank", srank);
             Set(c, "val_info_maxscore_absmax", absmax);
@@ -105,41 +92,41 @@ namespace Tests
             zoom.value = 1f;
             Set(c, "settings_sld_zoom", zoom);
             Frames(1);
-            Heard(Loc.Get("editor_opened"));
-            Heard(Loc.Get("editor_track_info", 2, "32.0", "16.0"));
+            AssertSaid(Loc.Get("editor_opened"));
+            AssertSaid(Loc.Get("editor_track_info", 2, "32.0", "16.0"));
 
             c.selectNextNote(1);
             Frames(1);
-            Heard(Loc.Get("editor_note_info", 1, 2, "0.00", "0.50", "0") + ". " + NoteNames.FromY(0f));
+            AssertSaid(Loc.Get("editor_note_info", 1, 2, "0.00", "0.50", "0") + ". " + NoteNames.FromY(0f));
             Call(c, "changeNotePitch", 1);
             Frames(1);
-            Heard(NoteNames.FromY(13.75f));
+            AssertSaid(NoteNames.FromY(13.75f));
 
             // An improv zone from beat 4 lasting 2 beats runs from 2 to 3 seconds at 120 BPM.
             Call(c, "createNewImprovZone", 4f, 2f, true);
             c.selectDraggableObject(Drag.IMPROVZONE, 0);
             Frames(1);
-            Heard(Loc.Get("editor_improvzone_count", 1));
-            Heard(Loc.Get("editor_improvzone_info", 1, 1, "4.00", "2.00", "2.00", "3.00"));
+            AssertSaid(Loc.Get("editor_improvzone_count", 1));
+            AssertSaid(Loc.Get("editor_improvzone_info", 1, 1, "4.00", "2.00", "2.00", "3.00"));
 
             Tap(KeyCode.RightArrow);
             Frames(1);
             Assert.Equal(1f, c.current_beat);
-            Heard(Loc.Get("editor_beat", "1.0", "0.5"));
+            AssertSaid(Loc.Get("editor_beat", "1.0", "0.5"));
 
             Tap(KeyCode.Space);
             Assert.True(c.jukebox_script.playing);
-            Heard(Loc.Get("editor_ui_play_audio"), Loc.Get("editor_playing"));
+            AssertSaid(Loc.Get("editor_ui_play_audio"), Loc.Get("editor_playing"));
             Tap(KeyCode.Space);
-            Heard(Loc.Get("editor_ui_pause_audio"), Loc.Get("editor_stopped"));
+            AssertSaid(Loc.Get("editor_ui_pause_audio"), Loc.Get("editor_stopped"));
 
             c.clickTimeBtn(5);
             Frames(1);
-            Heard(Loc.Get("editor_grid", "0.500"));
+            AssertSaid(Loc.Get("editor_grid", "0.500"));
 
             Hold(KeyCode.LeftControl, KeyCode.Z);
             Assert.Empty(c.list_allimprovzones);
-            Heard("Undid improv zone", Loc.Get("editor_improvzone_count", 0));
+            AssertSaid("Undid improv zone", Loc.Get("editor_improvzone_count", 0));
 
             srank.text = "9000";
             absmax.text = "12000";
@@ -148,9 +135,9 @@ namespace Tests
             c.toggleAutoToot();
             zoom.value = 3f;
             Frames(1);
-            Heard(Loc.Get("editor_maximum_score", "9000", "12000"));
-            Heard(Loc.Get("editor_audio_file", "song.ogg"));
-            Heard(Loc.Get("editor_autotoot", Loc.Get("toggle_on")), Loc.Get("editor_zoom", "3"));
+            AssertSaid(Loc.Get("editor_maximum_score", "9000", "12000"));
+            AssertSaid(Loc.Get("editor_audio_file", "song.ogg"));
+            AssertSaid(Loc.Get("editor_autotoot", Loc.Get("toggle_on")), Loc.Get("editor_zoom", "3"));
         }
 
         // Job 2: modal windows, the package dialog, the lyric and background-event popups, the copy menu
@@ -161,27 +148,27 @@ namespace Tests
             LevelEditorController c = Editor(0f);
             GameObject modal = Obj("Modal", null, false);
             var windows = new GameObject[11];
-            for (int i = 0; i < windows.Length; i++) windows[i] = Obj("Window" + i, modal.transform, false);
-            Label("Unload the current level?", windows[2].transform);
-            InputField path = Add<InputField>("PackagePath", windows[5].transform);
+            for (int i = 0; i < windows.Length; i++) windows[i] = Obj("Window" + i, modal, false);
+            Label("Unload the current level?", windows[2]);
+            InputField path = Add<InputField>("PackagePath", windows[5]);
             path.text = "/levels/out";
             path.transform.position = new Vector3(0f, 10f, 0f);
-            Btn(windows[5].transform, 5f, c, "clickChangePackagePath");
-            Btn(windows[5].transform, 0f, c, "clickModalCancel");
+            Btn(windows[5], 5f, c, "clickChangePackagePath");
+            Btn(windows[5], 0f, c, "clickModalCancel");
             Set(c, "modal_fullobj", modal);
             Set(c, "modal_windows", windows);
             c.createNewLyric(1f, "la", true);
             GameObject lyricPopup = Obj("LyricPopup", null, false);
-            InputField lyricField = Add<InputField>("LyricField", lyricPopup.transform);
+            InputField lyricField = Add<InputField>("LyricField", lyricPopup);
             Set(c, "popup_lyric", lyricPopup);
             Set(c, "lyric_inputfield", lyricField);
             Call(c, "createNewBGEvent", 2f, 1f, true);
             GameObject bgPopup = Obj("BGEventPopup", null, false);
-            Btn(bgPopup.transform, 0f, c, "clickBGEventCategory", 2);
+            Btn(bgPopup, 0f, c, "clickBGEventCategory", 2);
             Set(c, "popup_bgevent", bgPopup);
             GameObject copy = Obj("CopyMenu", null, false);
-            Btn(copy.transform, 0f, c, "setSelectionMarker", 0);
-            Btn(copy.transform, -1f, c, "tryToCopy", "notes");
+            Btn(copy, 0f, c, "setSelectionMarker", 0);
+            Btn(copy, -1f, c, "tryToCopy", "notes");
             Set(c, "menu_copy", copy);
             InputField tempo = Add<InputField>("Tempo");
             tempo.text = "120";
@@ -190,16 +177,16 @@ namespace Tests
 
             // Ctrl+O with notes on the timeline asks first; Escape cancels.
             Hold(KeyCode.LeftControl, KeyCode.O);
-            Heard("Unload the current level?");
+            AssertSaid("Unload the current level?");
             Tap(KeyCode.Escape);
             Assert.False(modal.activeSelf);
             Assert.False(c.load_opened);
 
             c.clickPackageLevel();
             Frames(2);
-            Heard(Loc.Get("editor_ui_input", Loc.Get("editor_package_path"), "/levels/out"));
+            AssertSaid(Loc.Get("editor_ui_input", Loc.Get("editor_package_path"), "/levels/out"));
             Tap(KeyCode.DownArrow);
-            Heard(Loc.Get("editor_package_change_path"));
+            AssertSaid(Loc.Get("editor_package_change_path"));
             Tap(KeyCode.DownArrow);
             Tap(KeyCode.Return);
             Assert.False(modal.activeSelf);
@@ -215,18 +202,18 @@ namespace Tests
 
             c.clickedDraggableObject(Drag.BGEVENT, 0);
             Frames(1);
-            Heard(Loc.Get("editor_bgevent_popup"), Loc.Get("editor_bgevent_category"));
+            AssertSaid(Loc.Get("editor_bgevent_popup"), Loc.Get("editor_bgevent_category"));
             Tap(KeyCode.Keypad3);
             Assert.Equal(3, c.list_allbgevents[0]._eventtype);
             Assert.False(bgPopup.activeSelf);
 
             c.clickCopyButton();
             Frames(1);
-            Heard(Loc.Get("editor_copy_set_selection_start"));
+            AssertSaid(Loc.Get("editor_copy_set_selection_start"));
             Tap(KeyCode.Return);
             Assert.True(c.list_allselectionmarkers[0]._obj.activeSelf);
             Tap(KeyCode.DownArrow);
-            Heard(Loc.Get("editor_copy_notes"));
+            AssertSaid(Loc.Get("editor_copy_notes"));
             Tap(KeyCode.Return);
             Assert.Equal("notes", c.last_copy);
             Tap(KeyCode.Escape);
@@ -234,7 +221,7 @@ namespace Tests
 
             tempo.ActivateInputField();
             Frames(1);
-            Heard(Loc.Get("editor_ui_input", Loc.Get("editor_input_tempo"), "120"));
+            AssertSaid(Loc.Get("editor_ui_input", Loc.Get("editor_input_tempo"), "120"));
             tempo.text = "140";
             Frames(1);
             Assert.Contains("4", Spoken);
@@ -249,8 +236,8 @@ namespace Tests
             LevelEditorController c = Editor(0f, 2f);
             GameObject panel = Obj("SettingsPanel", null, false);
             LEGUITab tab = Add<LEGUITab>("SettingsTab");
-            Label("Settings", tab.transform);
-            Slider zoom = Row<Slider>("Zoom", panel.transform);
+            Label("Settings", tab.gameObject);
+            Slider zoom = Row<Slider>("Zoom", panel);
             zoom.maxValue = 10f;
             zoom.value = 1f;
             Set(c, "editor_tab_scripts", new[] { tab });
@@ -258,38 +245,38 @@ namespace Tests
             Set(c, "settings_sld_zoom", zoom);
             Frames(1);
             Tap(KeyCode.F6);
-            Heard(Loc.Get("editor_ui_mode_on"), Loc.Get("editor_ui_group_playback"));
+            AssertSaid(Loc.Get("editor_ui_mode_on"), Loc.Get("editor_ui_group_playback"));
             Tap(KeyCode.DownArrow);
             Tap(KeyCode.DownArrow);
             Tap(KeyCode.Return);
-            Heard(Loc.Get("editor_ui_panel", "Settings"));
+            AssertSaid(Loc.Get("editor_ui_panel", "Settings"));
             Tap(KeyCode.Return);
             Assert.True(panel.activeSelf && tab.tab_activated);
-            Heard(Loc.Get("editor_ui_panel_controls"), Loc.Get("editor_ui_value", "Zoom", "1"));
+            AssertSaid(Loc.Get("editor_ui_panel_controls"), Loc.Get("editor_ui_value", "Zoom", "1"));
             Tap(KeyCode.RightArrow);
             Assert.Equal(1.1f, c.zoom, 3);
             Tap(KeyCode.Escape);
             Tap(KeyCode.Escape);
             Tap(KeyCode.DownArrow);
-            Heard(Loc.Get("editor_ui_group_timeline"));
+            AssertSaid(Loc.Get("editor_ui_group_timeline"));
             Tap(KeyCode.Return);
             Tap(KeyCode.Return);
-            Heard(Loc.Get("editor_timeline_note", 1, 2, "0.00", "0.50", "0"));
+            AssertSaid(Loc.Get("editor_timeline_note", 1, 2, "0.00", "0.50", "0"));
             Tap(KeyCode.DownArrow);
             Tap(KeyCode.Return);
             Assert.Equal(1, c.currently_selected_note_index);
             Tap(KeyCode.Escape);
             Tap(KeyCode.DownArrow);
             Tap(KeyCode.Return);
-            Heard(Loc.Get("editor_ui_input", Loc.Get("editor_jump_beat_prompt"), "0"));
+            AssertSaid(Loc.Get("editor_ui_input", Loc.Get("editor_jump_beat_prompt"), "0"));
             Tap(KeyCode.Backspace);
             Tap(KeyCode.Alpha8);
             Tap(KeyCode.Return);
             Assert.Equal(8f, c.current_beat);
-            Heard(Loc.Get("editor_ui_playhead_position", "8", "4.00"));
+            AssertSaid(Loc.Get("editor_ui_playhead_position", "8", "4.00"));
             Tap(KeyCode.Escape);
             Tap(KeyCode.Escape);
-            Heard(Loc.Get("editor_ui_mode_off"));
+            AssertSaid(Loc.Get("editor_ui_mode_off"));
 
             Hold(KeyCode.LeftControl, KeyCode.S);
             Assert.Equal(1, c.last_save_click);
@@ -304,9 +291,9 @@ namespace Tests
             LevelEditorController c = Editor(8f);
             Frames(1);
             Tap(KeyCode.F8);
-            Heard(Loc.Get("editor_piano_mode_on"), Loc.Get("editor_piano_mode_help"));
+            AssertSaid(Loc.Get("editor_piano_mode_on"), Loc.Get("editor_piano_mode_help"));
             Tap(KeyCode.DownArrow);
-            Heard(Loc.Get("editor_piano_note", 1, 1, "8", "1", NoteNames.FromY(0f)));
+            AssertSaid(Loc.Get("editor_piano_note", 1, 1, "8", "1", NoteNames.FromY(0f)));
             Tap(KeyCode.Delete);
             Assert.Empty(c.list_allnotes);
             Hold(KeyCode.LeftControl, KeyCode.Z);
@@ -317,7 +304,7 @@ namespace Tests
             Frames(31);
             Engine.Release(KeyCode.Alpha1);
             Frames(1);
-            Heard(NoteNames.FromY(0f));
+            AssertSaid(NoteNames.FromY(0f));
             SingleNoteController recorded = c.list_allnotes[1].note_controller;
             Assert.Equal(0f, recorded.val_startpos);
             Assert.InRange(recorded.val_length, 0.95f, 1.05f);
@@ -325,14 +312,14 @@ namespace Tests
             float beat = c.current_beat;
             Tap(KeyCode.RightArrow);
             Assert.Equal(beat + 1f, c.current_beat);
-            Heard(Loc.Get("editor_ui_playhead_position", c.current_beat.ToString("0.###"), (c.current_beat / 2f).ToString("F2")));
+            AssertSaid(Loc.Get("editor_ui_playhead_position", c.current_beat.ToString("0.###"), (c.current_beat / 2f).ToString("F2")));
             Tap(KeyCode.Escape);
-            Heard(Loc.Get("editor_piano_mode_off"));
+            AssertSaid(Loc.Get("editor_piano_mode_off"));
             Tap(KeyCode.F8);
             c.jukebox_script.audio_loaded = true;
             Tap(KeyCode.F9);
             Assert.True(c.jukebox_script.playing);
-            Heard(Loc.Get("editor_piano_preview"));
+            AssertSaid(Loc.Get("editor_piano_preview"));
         }
 
         // Job 5: during playback with auto-toot off the arrows steer the pointer and hold the mouse back.
@@ -376,16 +363,16 @@ namespace Tests
             Tap(KeyCode.DownArrow);
             Tap(KeyCode.DownArrow);
             Tap(KeyCode.Return);
-            Heard(Loc.Get("editor_chain_save"));
+            AssertSaid(Loc.Get("editor_chain_save"));
             Tap(KeyCode.Return);
             Tap(KeyCode.A);
             Tap(KeyCode.B);
             Tap(KeyCode.Return);
-            Heard(Loc.Get("editor_chain_saved", "ab", 2));
+            AssertSaid(Loc.Get("editor_chain_saved", "ab", 2));
             Assert.True(File.Exists(Path.Combine(chains, "ab.json")));
             Tap(KeyCode.UpArrow);
             Tap(KeyCode.DownArrow);
-            Heard(Loc.Get("editor_chain_menu", "ab"));
+            AssertSaid(Loc.Get("editor_chain_menu", "ab"));
 
             // Inserted at the playhead (beat 4) at double speed.
             Tap(KeyCode.Return);
@@ -393,7 +380,7 @@ namespace Tests
             Tap(KeyCode.Backspace);
             Tap(KeyCode.Alpha2);
             Tap(KeyCode.Return);
-            Heard(Loc.Get("editor_chain_inserted", "ab", 2));
+            AssertSaid(Loc.Get("editor_chain_inserted", "ab", 2));
             Assert.Equal(4, c.list_allnotes.Count);
             Assert.Equal(4.5f, c.list_allnotes[3].note_controller.val_startpos);
             Assert.Equal(0.5f, c.list_allnotes[3].note_controller.val_length);
@@ -402,7 +389,7 @@ namespace Tests
             Tap(KeyCode.Return);
             Tap(KeyCode.C);
             Tap(KeyCode.Return);
-            Heard(Loc.Get("editor_chain_renamed", "abc"));
+            AssertSaid(Loc.Get("editor_chain_renamed", "abc"));
             Assert.True(File.Exists(Path.Combine(chains, "abc.json")));
             Assert.False(File.Exists(Path.Combine(chains, "ab.json")));
 
@@ -410,9 +397,9 @@ namespace Tests
             Tap(KeyCode.DownArrow);
             Tap(KeyCode.DownArrow);
             Tap(KeyCode.Return);
-            Heard(Loc.Get("editor_chain_confirm_delete", "abc"));
+            AssertSaid(Loc.Get("editor_chain_confirm_delete", "abc"));
             Tap(KeyCode.Return);
-            Heard(Loc.Get("editor_chain_deleted", "abc"));
+            AssertSaid(Loc.Get("editor_chain_deleted", "abc"));
             Assert.False(File.Exists(Path.Combine(chains, "abc.json")));
             Directory.Delete(Path.GetDirectoryName(level), true);
         }
@@ -425,27 +412,27 @@ namespace Tests
             LevelEditorController c = Editor();
             SteamWorkshopUploader u = Add<SteamWorkshopUploader>("Uploader");
             GameObject window = Obj("Window", null, false);
-            Label("Upload to the workshop", window.transform);
-            InputField folder = Row<InputField>("Folder", window.transform);
-            InputField title = Row<InputField>("Title", window.transform);
-            Dropdown visibility = Row<Dropdown>("Visibility", window.transform);
+            Label("Upload to the workshop", window);
+            InputField folder = Row<InputField>("Folder", window);
+            InputField title = Row<InputField>("Title", window);
+            Dropdown visibility = Row<Dropdown>("Visibility", window);
             visibility.options.Add(new Dropdown.OptionData("Public"));
             visibility.options.Add(new Dropdown.OptionData("Private"));
-            GameObject mature = Obj("MatureCheck", window.transform, false);
+            GameObject mature = Obj("MatureCheck", window, false);
             GameObject error = Obj("UserError", null, false);
-            Label("A title is needed", error.transform);
+            Label("A title is needed", error);
             Set(u, "fullwindow_obj", window);
             Set(u, "field_trackfolder", folder);
             Set(u, "field_itemtitle", title);
             Set(u, "field_visibility", visibility);
             Set(u, "mature_check", mature);
-            Set(u, "btn_submit", Add<Button>("Submit", window.transform));
-            Set(u, "btn_close_primary", Obj("Close", window.transform));
+            Set(u, "btn_submit", Add<Button>("Submit", window));
+            Set(u, "btn_close_primary", Obj("Close", window));
             Set(u, "popup_usererror_go", error);
             Frames(1);
             c.openWorkshopUploader();
             Frames(1);
-            Heard("Upload to the workshop", Loc.Get("workshop_upload_content_folder"));
+            AssertSaid("Upload to the workshop", Loc.Get("workshop_upload_content_folder"));
 
             // The content folder is chosen in the file browser (Select picks the open folder), then the form is back.
             Tap(KeyCode.Return);
@@ -458,11 +445,11 @@ namespace Tests
 
             Tap(KeyCode.DownArrow);
             Tap(KeyCode.DownArrow);
-            Heard("Title");
+            AssertSaid("Title");
             Tap(KeyCode.Return);
             title.text = "My chart";
             Frames(1);
-            Heard("My chart");
+            AssertSaid("My chart");
             Tap(KeyCode.Return);
             Assert.Equal(0, u.last_parsed_desc);
             Assert.False(title.isFocused);
@@ -470,15 +457,15 @@ namespace Tests
             Tap(KeyCode.DownArrow);
             Tap(KeyCode.RightArrow);
             Assert.Equal(1, visibility.value);
-            Heard("Visibility: Private");
+            AssertSaid("Visibility: Private");
             Tap(KeyCode.DownArrow);
             Tap(KeyCode.Return);
             Assert.True(mature.activeSelf);
-            Heard(Loc.Get("workshop_upload_mature") + ": " + Loc.Get("toggle_on"));
+            AssertSaid(Loc.Get("workshop_upload_mature") + ": " + Loc.Get("toggle_on"));
 
             error.SetActive(true);
             Frames(1);
-            Heard("A title is needed");
+            AssertSaid("A title is needed");
             Tap(KeyCode.Return);
             Assert.False(error.activeSelf);
 
@@ -501,11 +488,11 @@ namespace Tests
             Set(c, "save_filepath", level);
             Frames(1);
             Hold(KeyCode.LeftControl, KeyCode.O);
-            Heard(Loc.Get("filebrowser_back"));
+            AssertSaid(Loc.Get("filebrowser_back"));
             Tap(KeyCode.UpArrow);
             Tap(KeyCode.UpArrow);
             Tap(KeyCode.UpArrow);
-            Heard("song.tmb");
+            AssertSaid("song.tmb");
             Tap(KeyCode.Return);
             Assert.Equal(Path.Combine(dir, "song.tmb"), c.loaded_level_path);
             Assert.False(SimpleFileBrowser.FileBrowser.IsOpen);
@@ -525,7 +512,7 @@ namespace Tests
             for (int i = 0; i < 5; i++) Tap(KeyCode.DownArrow);
             Tap(KeyCode.Return);
             Tap(KeyCode.UpArrow);
-            Heard(Loc.Get("editor_ui_delete_selection"));
+            AssertSaid(Loc.Get("editor_ui_delete_selection"));
             Tap(KeyCode.Return);
             Assert.Single(c.list_allnotes);
             Assert.Equal(5f, c.list_allnotes[0].note_controller.val_startpos);
@@ -542,13 +529,13 @@ namespace Tests
             Tap(KeyCode.Return);
             Tap(KeyCode.UpArrow);
             Tap(KeyCode.Return);
-            Heard(Loc.Get("editor_chain_error", Loc.Get("editor_chain_unsaved_level")));
+            AssertSaid(Loc.Get("editor_chain_error", Loc.Get("editor_chain_unsaved_level")));
 
             string level = TempLevel();
             Set(c, "save_filepath", level);
             Tap(KeyCode.Return);
             Tap(KeyCode.Return);
-            Heard(Loc.Get("editor_chain_no_selection"));
+            AssertSaid(Loc.Get("editor_chain_no_selection"));
 
             // A chain two beats long cannot go in one beat before the endpoint.
             c.setSelectionMarker(-2);
@@ -561,7 +548,7 @@ namespace Tests
             Tap(KeyCode.Return);
             Tap(KeyCode.Return);
             Tap(KeyCode.Return);
-            Heard(Loc.Get("editor_chain_error", Loc.Get("editor_chain_endpoint")));
+            AssertSaid(Loc.Get("editor_chain_error", Loc.Get("editor_chain_endpoint")));
             Assert.Single(c.list_allnotes);
             Directory.Delete(Path.GetDirectoryName(level), true);
         }
@@ -579,7 +566,7 @@ namespace Tests
 
             Tap(KeyCode.Space);
             Tap(KeyCode.F8);
-            Heard(Loc.Get("editor_piano_mode_on"));
+            AssertSaid(Loc.Get("editor_piano_mode_on"));
             c.current_beat = c.lvl_endpoint;
             Tap(KeyCode.Alpha1);
             Assert.Empty(c.list_allnotes);
@@ -592,12 +579,12 @@ namespace Tests
             SceneManager.LoadScene("leveleditor");
             BGController bg = Add<BGController>("BG");
             bg.fullbgobject = Obj("Full");
-            Obj("First", bg.fullbgobject.transform);
-            GameObject layer = Obj("Layer", bg.fullbgobject.transform);
-            for (int i = 0; i < 10; i++) Obj("Part", layer.transform);
+            Obj("First", bg.fullbgobject);
+            GameObject layer = Obj("Layer", bg.fullbgobject);
+            for (int i = 0; i < 10; i++) Obj("Part", layer);
             bg.toggleFreeplayBG();
             Assert.False(bg.freeplay_bg_shown);
-            Obj("Part", layer.transform);
+            Obj("Part", layer);
             bg.toggleFreeplayBG();
             Assert.True(bg.freeplay_bg_shown);
         }

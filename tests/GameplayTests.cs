@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using TromboneChampAccessibility;
 using TromboneChampAccessibility.Handlers;
 using UnityEngine;
@@ -52,31 +51,20 @@ namespace Tests
             gc.pausecanvas = new GameObject("pausecanvas");
             var pause = gc.pausecanvas.AddComponent<PauseCanvasController>();
             pause.done_animating = true;
-            pause.defaultbutton = Labeled<Button>("resume", "Resume", gc.pausecanvas.transform);
+            pause.defaultbutton = Labeled<Button>("resume", "Resume", gc.pausecanvas);
             gc.pausecanvas.SetActive(false);
             return gc;
         }
 
         /// <summary>A control with a child label text.</summary>
-        static T Labeled<T>(string name, string label, Transform parent) where T : Component
+        static T Labeled<T>(string name, string label, GameObject parent) where T : Component
         {
             var go = new GameObject(name);
             T c = go.AddComponent<T>();
-            go.transform.SetParent(parent, false);
-            Label(label, go.transform);
+            go.transform.SetParent(parent.transform, false);
+            Txt(label, go);
             return c;
         }
-
-        static Text Label(string text, Transform parent)
-        {
-            var t = new GameObject(text).AddComponent<Text>();
-            t.text = text;
-            t.transform.SetParent(parent, false);
-            return t;
-        }
-
-        static void SetPrivate(object target, string field, object value) =>
-            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
 
         static float Beat(AudioSource music) => music.time * 2f;
 
@@ -301,10 +289,10 @@ namespace Tests
             pc.done_animating = true;
             var buttons = new GameObject("buttons");
             buttons.transform.SetParent(canvas.transform, false);
-            pc.defaultbutton = Labeled<Button>("resume", "Resume", buttons.transform);
-            Labeled<Button>("button1", "Restart", buttons.transform);
-            Labeled<Button>("button2", "Quit", buttons.transform);
-            pc.btn_audio_settings = Labeled<Button>("audio", "Audio", canvas.transform).gameObject;
+            pc.defaultbutton = Labeled<Button>("resume", "Resume", buttons);
+            Labeled<Button>("button1", "Restart", buttons);
+            Labeled<Button>("button2", "Quit", buttons);
+            pc.btn_audio_settings = Labeled<Button>("audio", "Audio", canvas).gameObject;
             pc.box_audio_settings = new GameObject("audiobox");
             pc.box_audio_settings.transform.SetParent(canvas.transform, false);
             var sliders = new Slider[4];
@@ -313,14 +301,14 @@ namespace Tests
             {
                 var row = new GameObject("row" + i);
                 row.transform.SetParent(pc.box_audio_settings.transform, false);
-                Label(names[i], row.transform);
+                Txt(names[i], row);
                 sliders[i] = new GameObject("slider").AddComponent<Slider>();
                 sliders[i].transform.SetParent(row.transform, false);
                 sliders[i].value = 0.5f;
             }
             pc.slider_vol_master = sliders[0]; pc.slider_vol_tromb = sliders[1];
             pc.slider_vol_music = sliders[2]; pc.slider_vol_airhorn = sliders[3];
-            pc.btn_close_audio_settings = Labeled<Button>("back", "Back", pc.box_audio_settings.transform).gameObject;
+            pc.btn_close_audio_settings = Labeled<Button>("back", "Back", pc.box_audio_settings).gameObject;
             pc.box_audio_settings.SetActive(false);
             canvas.SetActive(false);
             return pc;
@@ -383,29 +371,29 @@ namespace Tests
             GlobalVariables.gameplay_notescores = new[] { 1, 2, 3, 4, 5 };
             GlobalVariables.gameplay_allnotescores = new List<float[]> { new[] { 80f, 2f, 5f }, new[] { 95f, 3f, 65.5f } };
             var ps = new GameObject("PointSceneController").AddComponent<PointSceneController>();
-            Transform root = ps.transform;
-            ps.txt_trackname = Label("Song Title", root);
+            GameObject root = ps.gameObject;
+            ps.txt_trackname = Txt("Song Title", root);
             ps.letterscore = "S";
             ps.prevhigh = 50000;
-            ps.tootstext = Label("12 toots", root);
+            ps.tootstext = Txt("12 toots", root);
             ps.btn_cont_obj = Labeled<Button>("cont", "Continue", root).gameObject;
             ps.btn_retry_obj = Labeled<Button>("retry", "Retry", root).gameObject;
             ps.btn_graph_obj = Labeled<Button>("graph", "Graph", root).gameObject;
             ps.btn_leaderboard = Labeled<Button>("board", "Leaderboard", root).gameObject;
             ps.scorepopupcamera = new GameObject("popupcamera");
             ps.scorepopupcamera.SetActive(false);
-            ps.scorepopup = Label("Score graph", root).gameObject;
+            ps.scorepopup = Txt("Score graph", root).gameObject;
             ps.scorepopup.SetActive(false);
 
             var board = new GameObject("leaderboard").AddComponent<LeaderboardManager>();
             board.fullwindow = new GameObject("fullwindow");
             board.fullwindow.transform.SetParent(board.transform, false);
-            board.txt_trackname = Label("Board of Song Title", board.fullwindow.transform);
-            board.tabs = new[] { "Today", "Week", "All" }.Select(t => Labeled<Button>(t, t, board.fullwindow.transform).gameObject).ToArray();
-            board.helppanel = Label("How the board works", board.fullwindow.transform).gameObject;
+            board.txt_trackname = Txt("Board of Song Title", board.fullwindow);
+            board.tabs = new[] { "Today", "Week", "All" }.Select(t => Labeled<Button>(t, t, board.fullwindow).gameObject).ToArray();
+            board.helppanel = Txt("How the board works", board.fullwindow).gameObject;
             board.helppanel.SetActive(false);
-            SetPrivate(board, "scores", new[] { Label("1. Ann 1000", board.fullwindow.transform).gameObject, Label("2. Bo 900", board.fullwindow.transform).gameObject });
-            SetPrivate(board, "readytoclick", true);
+            Set(board, "scores", new[] { Txt("1. Ann 1000", board.fullwindow).gameObject, Txt("2. Bo 900", board.fullwindow).gameObject });
+            Set(board, "readytoclick", true);
             board.gameObject.SetActive(false);
             ps.leaderboardmanager = board;
             ps.allow_navigatewithkeys = true;
@@ -440,7 +428,7 @@ namespace Tests
             Assert.Equal("2. Bo 900", Spoken.Last());
             Tap(KeyCode.RightArrow);
             Tap(KeyCode.Return);
-            Assert.Equal(1, (int)typeof(LeaderboardManager).GetField("activetab", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(ps.leaderboardmanager));
+            Assert.Equal(1, (int)Get(ps.leaderboardmanager, "activetab"));
             Assert.Equal("Week", Spoken.Last());
             Tap(KeyCode.L);
             Assert.Equal("How the board works", Spoken.Last());
@@ -460,7 +448,13 @@ namespace Tests
         [Fact]
         public void AutoPlayPlaysEachNoteAndReturnsToLevelSelect()
         {
-            GameplayHandler.AutoPlayEnabled = true;   // what level select's AutoPlay toggle sets
+            SelectTests.LevelSelect();
+            Frames(1);
+            Tap(KeyCode.L);        // level select's action sub-menu: Play, Turbo, AutoPlay
+            Tap(KeyCode.UpArrow);  // wraps to AutoPlay
+            Tap(KeyCode.Return);
+            Tap(KeyCode.Escape);
+            Assert.True(GameplayHandler.AutoPlayEnabled);
             try
             {
                 var gc = Song(Note(1, 1, 55), Note(3, 1, 0, 55));
@@ -576,8 +570,8 @@ namespace Tests
             {
                 GlobalVariables.numplayers = 2;
                 GlobalVariables.gameplay_scoretotals_multiplayer = new[] { 1000, 2500 };
-                ps.txt_scorelabels_mp = new[] { Label("P1", ps.transform), Label("P2", ps.transform) };
-                ps.txt_scores_mp = new[] { Label("1,000", ps.transform), Label("", ps.transform) };
+                ps.txt_scorelabels_mp = new[] { Txt("P1", ps.gameObject), Txt("P2", ps.gameObject) };
+                ps.txt_scores_mp = new[] { Txt("1,000", ps.gameObject), Txt("", ps.gameObject) };
                 ps.btn_retry_obj.transform.localScale = new Vector3(1.2f, 1.2f, 1f);
                 Frames(125);
                 Assert.Contains(string.Join(". ", Loc.Get("points_results"), "Song Title", "P1 1,000", "P2 " + 2500.ToString("n0")), Spoken.Last());

@@ -1,4 +1,3 @@
-using System.Reflection;
 using TromboneChampAccessibility;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -10,28 +9,10 @@ namespace Tests
     /// <summary>Issue 7: the home menu, its popups, the settings and their panels, each through the loaded mod.</summary>
     public class HomeTests : ModTest
     {
-        const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
-
         static HomeController Home()
         {
             SceneManager.LoadScene("home");
             return new GameObject("HomeController").AddComponent<HomeController>();
-        }
-
-        static GameObject Obj(string name, GameObject parent = null, bool active = true, float y = 0, float x = 0)
-        {
-            var go = new GameObject(name);
-            if (parent != null) go.transform.SetParent(parent.transform);
-            go.transform.position = new Vector3(x, y, 0);
-            go.SetActive(active);
-            return go;
-        }
-
-        static Text Txt(string text, GameObject parent = null, bool active = true)
-        {
-            var t = Obj(text, parent, active).AddComponent<Text>();
-            t.text = text;
-            return t;
         }
 
         static Button Btn(string text, GameObject parent, string method = null, Object target = null, float y = 0, float x = 0)
@@ -40,16 +21,6 @@ namespace Tests
             if (text != null) Txt(text, b.gameObject);
             if (method != null) b.onClick.AddPersistentListener(target, method);
             return b;
-        }
-
-        static void Set(object o, string field, object value) => o.GetType().GetField(field, Private).SetValue(o, value);
-        static object Get(object o, string field) => o.GetType().GetField(field, Private).GetValue(o);
-
-        /// <summary>Exactly these lines were spoken since the last check.</summary>
-        static void Heard(params string[] lines)
-        {
-            Assert.Equal(lines, Spoken.ToArray());
-            Spoken.Clear();
         }
 
         // ---- Job 1: main menu ----

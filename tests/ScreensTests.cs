@@ -1,4 +1,3 @@
-using System.Reflection;
 using TromboneChampAccessibility;
 using UnityEngine;
 using UnityEngine.Localization;
@@ -13,27 +12,10 @@ namespace Tests
     /// <summary>Issue 6: boot, save slots, story and the small screens, each through the loaded mod.</summary>
     public class ScreensTests : ModTest
     {
-        const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
-
         static T Screen<T>(string scene) where T : Component
         {
             SceneManager.LoadScene(scene);
             return new GameObject(typeof(T).Name).AddComponent<T>();
-        }
-
-        static GameObject Obj(string name, GameObject parent = null, bool active = true)
-        {
-            var go = new GameObject(name);
-            if (parent != null) go.transform.SetParent(parent.transform);
-            go.SetActive(active);
-            return go;
-        }
-
-        static Text Txt(string text, GameObject parent = null, bool active = true)
-        {
-            var t = Obj(text, parent, active).AddComponent<Text>();
-            t.text = text;
-            return t;
         }
 
         static GameObject Btn(string text, GameObject parent = null)
@@ -42,16 +24,6 @@ namespace Tests
             go.AddComponent<Button>();
             Txt(text, go);
             return go;
-        }
-
-        static void Set(object o, string field, object value) => o.GetType().GetField(field, Private).SetValue(o, value);
-        static object Get(object o, string field) => o.GetType().GetField(field, Private).GetValue(o);
-
-        /// <summary>Exactly these lines were spoken since the last check.</summary>
-        static void Heard(params string[] lines)
-        {
-            Assert.Equal(lines, Spoken.ToArray());
-            Spoken.Clear();
         }
 
         [Fact]

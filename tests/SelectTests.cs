@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using TromboneChampAccessibility;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -12,41 +11,21 @@ namespace Tests
     /// <summary>Level select, its leaderboard and collections, character select (single, workshop, multiplayer), card collection.</summary>
     public class SelectTests : ModTest
     {
-        static GameObject Go(string name, Transform parent = null)
-        {
-            var g = new GameObject(name);
-            if (parent != null) g.transform.SetParent(parent);
-            return g;
-        }
-
-        static Text Txt(string s, Transform parent = null)
-        {
-            var t = Go(s, parent).AddComponent<Text>();
-            t.text = s;
-            return t;
-        }
-
         /// <summary>An object whose caption is a Text child.</summary>
-        static GameObject Labeled(string s, Transform parent = null)
+        static GameObject Labeled(string s, GameObject parent = null)
         {
-            var g = Go(s, parent);
-            Txt(s, g.transform);
+            var g = Obj(s, parent);
+            Txt(s, g);
             return g;
         }
 
-        static void Set(object o, string field, object v) =>
-            o.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(o, v);
-
-        static object Get(object o, string field) =>
-            o.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(o);
-
-        static LevelSelectController LevelSelect()
+        internal static LevelSelectController LevelSelect()
         {
             SceneManager.LoadScene("levelselect");
             GlobalVariables.turbomode = false;
             GlobalVariables.practicemode = 1f;
             GlobalVariables.sortmode = "default";
-            var c = Go("LevelSelectController").AddComponent<LevelSelectController>();
+            var c = Obj("LevelSelectController").AddComponent<LevelSelectController>();
             c.alltrackslist.Add(new SingleTrackData { difficulty = 3, user_scores = new SingleTrackData.UserScores { letter_grade = "A", scores = new[] { 0, 12500 } } });
             c.alltrackslist.Add(new SingleTrackData { difficulty = 7, json_format = true });
             c.longsongtitle = Txt("Song A");
@@ -86,14 +65,14 @@ namespace Tests
         public void LevelSelect_Leaderboard_TabsRowsHelpAndClose()
         {
             var c = LevelSelect();
-            var board = Go("board").AddComponent<LeaderboardManager>();
+            var board = Obj("board").AddComponent<LeaderboardManager>();
             c.leaderboardmanager = board;
             board.window_open = true;
-            board.txt_trackname = Txt("Song A scores", board.transform);
-            board.tabs = new[] { Labeled("GLOBAL", board.transform), Labeled("FRIENDS", board.transform) };
-            board.helppanel = Labeled("Scores reset weekly", board.transform);
+            board.txt_trackname = Txt("Song A scores", board.gameObject);
+            board.tabs = new[] { Labeled("GLOBAL", board.gameObject), Labeled("FRIENDS", board.gameObject) };
+            board.helppanel = Labeled("Scores reset weekly", board.gameObject);
             board.helppanel.SetActive(false);
-            Set(board, "scores", new[] { Labeled("1 Alice 900", board.transform) });
+            Set(board, "scores", new[] { Labeled("1 Alice 900", board.gameObject) });
             Set(board, "readytoclick", true);
             Frames(1);
             Assert.Equal(new[] { "Song A scores", "GLOBAL", "1 Alice 900" }, Spoken.Skip(1));
@@ -117,8 +96,8 @@ namespace Tests
         {
             var c = LevelSelect();
             c.btn_collections_full = Labeled("COLLECTIONS");
-            var chooser = Go("chooser").AddComponent<CollectionChooser>();
-            chooser.txt_collection_name = Txt("", chooser.transform);
+            var chooser = Obj("chooser").AddComponent<CollectionChooser>();
+            chooser.txt_collection_name = Txt("", chooser.gameObject);
             chooser.all_collections.AddRange(new[] { "Base game", "Favorites" });
             c.collection_chooser = chooser;
             Frames(1);
@@ -146,12 +125,12 @@ namespace Tests
             var c = LevelSelect();
             c.songindex = 1; // a custom (json) track can be deleted
             c.btn_del_full = Labeled("DELETE");
-            c.string_localizer = Go("loc").AddComponent<StringLocalizer>();
+            c.string_localizer = Obj("loc").AddComponent<StringLocalizer>();
             c.string_localizer.strings["popup_conf_deltrack_head"] = "Delete track?";
             c.string_localizer.strings["popup_conf_deltrack_body"] = "This cannot be undone";
-            c.modal_confirm_container = Go("modal");
-            Labeled("YES", c.modal_confirm_container.transform).AddComponent<Button>();
-            Labeled("NO", c.modal_confirm_container.transform).AddComponent<Button>();
+            c.modal_confirm_container = Obj("modal");
+            Labeled("YES", c.modal_confirm_container).AddComponent<Button>();
+            Labeled("NO", c.modal_confirm_container).AddComponent<Button>();
             c.modal_confirm_container.SetActive(false);
             c.first_time_popupcanvas = Labeled("Welcome to track select");
             Frames(1);
@@ -193,14 +172,14 @@ namespace Tests
         public void LevelSelect_Leaderboard_LoadingAndNotReady()
         {
             var c = LevelSelect();
-            var board = Go("board").AddComponent<LeaderboardManager>();
+            var board = Obj("board").AddComponent<LeaderboardManager>();
             c.leaderboardmanager = board;
             board.window_open = true;
-            board.loadingspinner = Go("spinner", board.transform);
+            board.loadingspinner = Obj("spinner", board.gameObject);
             Frames(1);
             Assert.Equal(Loc.Get("leaderboard_loading"), Spoken.Last());
             board.loadingspinner.SetActive(false);
-            board.errors = new[] { Labeled("Could not connect", board.transform) };
+            board.errors = new[] { Labeled("Could not connect", board.gameObject) };
             Tap(KeyCode.DownArrow);
             Assert.Equal("Could not connect", Spoken.Last());
             Tap(KeyCode.Escape); // not ready to click: stays open
@@ -209,12 +188,12 @@ namespace Tests
         }
 
         static CharSelectButtonController[] Buttons(params string[] names) =>
-            names.Select(n => { var b = Go("btn " + n).AddComponent<CharSelectButtonController>(); b.img_text = Labeled(n, b.transform); return b; }).ToArray();
+            names.Select(n => { var b = Obj("btn " + n).AddComponent<CharSelectButtonController>(); b.img_text = Labeled(n, b.gameObject); return b; }).ToArray();
 
         static CharSelectController_new CharSelect()
         {
             SceneManager.LoadScene("charselect");
-            var c = Go("CharSelectController_new").AddComponent<CharSelectController_new>();
+            var c = Obj("CharSelectController_new").AddComponent<CharSelectController_new>();
             c.char_names.AddRange(new[] { "Beezerly", "Appaloosa", "Kaizyle" });
             c.all_char_button_controllers = Buttons("Beezerly", "Appaloosa", "Kaizyle");
             c.all_char_button_controllers[2].locked = true;
@@ -223,8 +202,8 @@ namespace Tests
             c.all_sfx_buttons = Buttons("Default");
             c.all_vibe_buttons = new[] { "Calm", "Wild" }.Select(n =>
             {
-                var b = Go("vibe " + n).AddComponent<CharSelectCheckboxController>();
-                b.text_obj = Labeled(n, b.transform);
+                var b = Obj("vibe " + n).AddComponent<CharSelectCheckboxController>();
+                b.text_obj = Labeled(n, b.gameObject);
                 return b;
             }).ToArray();
             c.all_vibe_buttons[0].is_selected = true;
@@ -263,13 +242,13 @@ namespace Tests
         {
             var c = CharSelect();
             c.chosen_color = 8;
-            c.tromb_workshop = Go("workshop");
+            c.tromb_workshop = Obj("workshop");
             var w = c.tromb_workshop_script = c.tromb_workshop.AddComponent<TromboneCustomizer>();
-            w.tromb_name_field = Go("name", c.tromb_workshop.transform).AddComponent<InputField>();
+            w.tromb_name_field = Obj("name", c.tromb_workshop).AddComponent<InputField>();
             w.tromb_name_field.text = "Horn";
-            w.color_sliders = new[] { Go("slider", c.tromb_workshop.transform).AddComponent<Slider>() };
+            w.color_sliders = new[] { Obj("slider", c.tromb_workshop).AddComponent<Slider>() };
             w.color_sliders[0].value = 0.5f;
-            w.texture_buttons = new[] { Go("tex0", c.tromb_workshop.transform), Go("tex1", c.tromb_workshop.transform) };
+            w.texture_buttons = new[] { Obj("tex0", c.tromb_workshop), Obj("tex1", c.tromb_workshop) };
             c.tromb_workshop.SetActive(false);
             Frames(1);
             Tap(KeyCode.LeftArrow);
@@ -305,15 +284,15 @@ namespace Tests
             var c = CharSelect();
             c.all_extras_buttons = new[] { "Hat", "Cape", "Wig" }.Select(n =>
             {
-                var b = Go("extra " + n).AddComponent<CharSelectCheckboxController>();
-                b.text_obj = Labeled(n, b.transform);
+                var b = Obj("extra " + n).AddComponent<CharSelectCheckboxController>();
+                b.text_obj = Labeled(n, b.gameObject);
                 return b;
             }).ToArray();
             c.all_extras_buttons[1].gameObject.SetActive(false);
-            c.tromb_workshop = Go("workshop");
-            c.workshopbuttons = new[] { Go("workshop button") };
+            c.tromb_workshop = Obj("workshop");
+            c.workshopbuttons = new[] { Obj("workshop button") };
             var w = c.tromb_workshop_script = c.tromb_workshop.AddComponent<TromboneCustomizer>();
-            w.tromb_name_field = Go("name", c.tromb_workshop.transform).AddComponent<InputField>();
+            w.tromb_name_field = Obj("name", c.tromb_workshop).AddComponent<InputField>();
             w.tromb_name_field.text = "Horn";
             c.tromb_workshop.SetActive(false);
             Frames(1);
@@ -347,7 +326,7 @@ namespace Tests
             GlobalVariables.chosen_trombone_mp = new int[4];
             GlobalVariables.chosen_soundset_mp = new int[4];
             GlobalVariables.chosen_controls_mp = new[] { 0, 1, 0, 0 };
-            var c = Go("CharSelectControllerMP").AddComponent<CharSelectControllerMP>();
+            var c = Obj("CharSelectControllerMP").AddComponent<CharSelectControllerMP>();
             Set(c, "all_slot_names", new[] { new List<string> { "Beezerly", "Kaizyle" }, new List<string> { "Calm", "Wild" },
                 new List<string> { "Brass" }, new List<string> { "Default" }, new List<string> { "Keyboard", "Pad" } });
             Frames(1);
@@ -371,9 +350,9 @@ namespace Tests
         static CardSceneController Cards()
         {
             SceneManager.LoadScene("collection");
-            var c = Go("CardSceneController").AddComponent<CardSceneController>();
+            var c = Obj("CardSceneController").AddComponent<CardSceneController>();
             c.tootcounter = Txt("Toots: 50");
-            c.cardStringLocalizer = Go("cardloc").AddComponent<StringLocalizer>();
+            c.cardStringLocalizer = Obj("cardloc").AddComponent<StringLocalizer>();
             c.cardStringLocalizer.strings["name_1"] = "Baboon";
             c.cardStringLocalizer.strings["description_1"] = "A monkey";
             c.cardStringLocalizer.strings["date_1"] = "1900";
@@ -386,9 +365,9 @@ namespace Tests
         public void Cards_GridDetailConfirmAndEscapeThroughPatch()
         {
             var c = Cards();
-            c.confirmcanvasobj = Go("confirm");
-            c.confirmwarningtext = Txt("Buy a pack?", c.confirmcanvasobj.transform);
-            c.confirmationbuttons = new[] { "OK", "OK 2", "Cancel" }.Select(s => Labeled(s, c.confirmcanvasobj.transform).GetComponentInChildren<Text>()).ToArray();
+            c.confirmcanvasobj = Obj("confirm");
+            c.confirmwarningtext = Txt("Buy a pack?", c.confirmcanvasobj);
+            c.confirmationbuttons = new[] { "OK", "OK 2", "Cancel" }.Select(s => Labeled(s, c.confirmcanvasobj).GetComponentInChildren<Text>()).ToArray();
             c.confirmationbuttons[1].transform.parent.gameObject.SetActive(false);
             c.confirmcanvasobj.SetActive(false);
             Frames(1);
@@ -417,16 +396,16 @@ namespace Tests
         public void Cards_SackFlipContinueChestAndDemon()
         {
             var c = Cards();
-            c.sackcanvas = Go("sack");
-            c.clicksacktext = Txt("Click the sack!", c.sackcanvas.transform);
+            c.sackcanvas = Obj("sack");
+            c.clicksacktext = Txt("Click the sack!", c.sackcanvas);
             c.screenstate = 5;
             var cards = new GameObject[4];
             for (int i = 0; i < 4; i++)
             {
-                cards[i] = Go("opencard" + (i + 1));
+                cards[i] = Obj("opencard" + (i + 1));
                 var s = cards[i].AddComponent<CardOpeningScript>();
-                s.my_card_back = Go("back", cards[i].transform);
-                s.my_card_front = Labeled("Front " + i, cards[i].transform);
+                s.my_card_back = Obj("back", cards[i]);
+                s.my_card_front = Labeled("Front " + i, cards[i]);
                 s.my_card_front.SetActive(false);
                 s.ready_for_interaction = true;
             }
@@ -450,7 +429,7 @@ namespace Tests
             Tap(KeyCode.Return);
             Assert.Equal(1, c.screenstate);
 
-            c.unlockwindowscript = Go("chest").AddComponent<ChestOpening>();
+            c.unlockwindowscript = Obj("chest").AddComponent<ChestOpening>();
             c.unlockwindowscript.screenopen = true;
             Frames(1);
             Assert.Equal(Loc.Get("chest"), Spoken.Last());
@@ -459,20 +438,20 @@ namespace Tests
             Tap(KeyCode.Escape); // swallowed by the patch while the chest is open
             c.unlockwindowscript.screenopen = false;
 
-            c.demoncanvas = Go("demon");
+            c.demoncanvas = Obj("demon");
             c.demonask = new[] { 0, 0, 0 };
             c.ddiag = c.demoncanvas.AddComponent<DemonDialogue>();
-            c.ddiag.btn1obj = Go("b1", c.demoncanvas.transform);
-            c.ddiag.btntext1 = Txt("Give", c.ddiag.btn1obj.transform);
-            c.ddiag.btn2obj = Go("b2", c.demoncanvas.transform);
-            c.ddiag.btntext2 = Txt("Refuse", c.ddiag.btn2obj.transform);
+            c.ddiag.btn1obj = Obj("b1", c.demoncanvas);
+            c.ddiag.btntext1 = Txt("Give", c.ddiag.btn1obj);
+            c.ddiag.btn2obj = Obj("b2", c.demoncanvas);
+            c.ddiag.btntext2 = Txt("Refuse", c.ddiag.btn2obj);
             Frames(1);
             Assert.Equal(new[] { Loc.Get("cards_demon_wants", "Baboon", "Baboon", "Baboon"), "Give" }, Spoken.Skip(Spoken.Count - 2));
             Tap(KeyCode.DownArrow);
             Assert.Equal("Refuse", Spoken.Last());
             Tap(KeyCode.Return);
             Assert.Equal(2, c.ddiag.clickedbtn);
-            c.ddiag.txtbox = Txt("Bring me three cards", c.demoncanvas.transform);
+            c.ddiag.txtbox = Txt("Bring me three cards", c.demoncanvas);
             Frames(30); // read once the text has held still
             Assert.Equal("Bring me three cards", Spoken.Last());
             Assert.DoesNotContain("clickBack", c.clicks);
@@ -482,10 +461,10 @@ namespace Tests
         public void Cards_MultiPurchase_PlusMinusAndFastBuy()
         {
             var c = Cards();
-            c.purchasemultiplecanvasobj = Go("multi");
-            c.multipurchase_hero_text = Txt("How many packs?", c.purchasemultiplecanvasobj.transform);
-            c.multipurchase_text = Txt("1", c.purchasemultiplecanvasobj.transform);
-            c.btn_fast_multipurchase = Labeled("FAST", c.purchasemultiplecanvasobj.transform);
+            c.purchasemultiplecanvasobj = Obj("multi");
+            c.multipurchase_hero_text = Txt("How many packs?", c.purchasemultiplecanvasobj);
+            c.multipurchase_text = Txt("1", c.purchasemultiplecanvasobj);
+            c.btn_fast_multipurchase = Labeled("FAST", c.purchasemultiplecanvasobj);
             Frames(1);
             Assert.Equal(new[] { "How many packs?", Loc.Get("cards_quantity_increase") }, Spoken.Skip(Spoken.Count - 2));
             Tap(KeyCode.Return);

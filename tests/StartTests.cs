@@ -16,20 +16,11 @@ namespace Tests
             SceneManager.LoadScene("title");
             var title = new GameObject("TitleScreenController").AddComponent<TitleScreenController>();
             title.guiobj = new GameObject("GUI");
-            title.buttons = new[] { Label("Play", title.guiobj).gameObject, Label("Quit", title.guiobj).gameObject };
+            title.buttons = new[] { Txt("Play", title.guiobj).gameObject, Txt("Quit", title.guiobj).gameObject };
             title.buttons[0].AddComponent<Button>();
             title.buttons[1].AddComponent<Button>();
-            title.versiontxt = Label("Version 1.0", title.guiobj);
+            title.versiontxt = Txt("Version 1.0", title.guiobj);
             return title;
-        }
-
-        static Text Label(string text, GameObject parent)
-        {
-            var go = new GameObject(text);
-            go.transform.SetParent(parent.transform);
-            Text t = go.AddComponent<Text>();
-            t.text = text;
-            return t;
         }
 
         [Fact]
