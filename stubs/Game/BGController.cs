@@ -2,7 +2,7 @@
 using System.Runtime.CompilerServices;
 using UnityEngine;
 
-public partial class BGController : MonoBehaviour
+public class BGController : MonoBehaviour
 {
     public GameObject fullbgobject;
     public bool freeplay_bg_shown;

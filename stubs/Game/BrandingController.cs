@@ -1,7 +1,7 @@
 // Stand-in for the game's BrandingController (boot screen: warnings, first-time setup, load errors).
 using UnityEngine;
 
-public partial class BrandingController : MonoBehaviour
+public class BrandingController : MonoBehaviour
 {
     public SaveAnimController saveanim;
     public CanvasGroup epwarningcg;

@@ -2,7 +2,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-public partial class CardContentSetter : MonoBehaviour
+public class CardContentSetter : MonoBehaviour
 {
     private Text text_title;
     private Text text_desc;

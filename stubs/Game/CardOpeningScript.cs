@@ -1,7 +1,7 @@
 // Stand-in for the game's CardOpeningScript (one card of an opened pack, flipped to show its front).
 using UnityEngine;
 
-public partial class CardOpeningScript : MonoBehaviour
+public class CardOpeningScript : MonoBehaviour
 {
     public GameObject my_card_front;
     public GameObject my_card_back;

@@ -4,7 +4,7 @@ using System.Runtime.CompilerServices;
 using UnityEngine;
 using UnityEngine.UI;
 
-public partial class CardSceneController : MonoBehaviour
+public class CardSceneController : MonoBehaviour
 {
     // 1 grid, 2 card detail, 4 the opened cards, 5 the sack.
     public int screenstate = 1;

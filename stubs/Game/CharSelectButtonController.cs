@@ -1,7 +1,7 @@
 // Stand-in for the game's CharSelectButtonController (one character/trombone/sound button).
 using UnityEngine;
 
-public partial class CharSelectButtonController : MonoBehaviour
+public class CharSelectButtonController : MonoBehaviour
 {
     public GameObject img_text;
     public bool locked;

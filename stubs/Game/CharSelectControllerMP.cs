@@ -2,7 +2,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-public partial class CharSelectControllerMP : MonoBehaviour
+public class CharSelectControllerMP : MonoBehaviour
 {
     private int which_player_controlling;
     private bool navigating_away_from_scene;

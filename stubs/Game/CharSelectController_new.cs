@@ -4,7 +4,7 @@ using System.Runtime.CompilerServices;
 using UnityEngine;
 using UnityEngine.UI;
 
-public partial class CharSelectController_new : MonoBehaviour
+public class CharSelectController_new : MonoBehaviour
 {
     public Text[] text_labels;
     public List<string> char_names = new List<string>();

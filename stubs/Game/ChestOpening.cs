@@ -1,7 +1,7 @@
 // Stand-in for the game's ChestOpening (the vessel's chest and its prize panel).
 using UnityEngine;
 
-public partial class ChestOpening : MonoBehaviour
+public class ChestOpening : MonoBehaviour
 {
     public bool screenopen;
     public GameObject prizepanel;

@@ -1,7 +1,7 @@
 // Stand-in for the game's ClosingCreditsController (closing text slides, "you did it" and the credits).
 using UnityEngine;
 
-public partial class ClosingCreditsController : MonoBehaviour
+public class ClosingCreditsController : MonoBehaviour
 {
     public TextSlidesController tsc;
     public GameObject youdidit_text;

@@ -4,7 +4,7 @@ using System.Runtime.CompilerServices;
 using UnityEngine;
 using UnityEngine.UI;
 
-public partial class CollectionChooser : MonoBehaviour
+public class CollectionChooser : MonoBehaviour
 {
     public enum window_states { closed, open }
 

@@ -1,6 +1,6 @@
 // Stand-in for the game's CustomTrackErrorDisplay (one entry of the custom track loading errors list).
 using UnityEngine;
 
-public partial class CustomTrackErrorDisplay : MonoBehaviour
+public class CustomTrackErrorDisplay : MonoBehaviour
 {
 }

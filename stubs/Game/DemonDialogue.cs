@@ -2,7 +2,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-public partial class DemonDialogue : MonoBehaviour
+public class DemonDialogue : MonoBehaviour
 {
     public Text txtbox, btntext1, btntext2;
     public GameObject btn1obj, btn2obj;

@@ -1,7 +1,7 @@
 // Stand-in for the game's FinalLevelController (final level slide animation).
 using UnityEngine;
 
-public partial class FinalLevelController : MonoBehaviour
+public class FinalLevelController : MonoBehaviour
 {
     public GameObject allslides;
 }

@@ -1,7 +1,7 @@
 // Stand-in for the game's FirstTimeStoryAnims (first-time story intro).
 using UnityEngine;
 
-public partial class FirstTimeStoryAnims : MonoBehaviour
+public class FirstTimeStoryAnims : MonoBehaviour
 {
     public TextSlidesController tsc;
     private bool clicked_skip;

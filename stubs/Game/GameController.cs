@@ -4,7 +4,7 @@ using System.Runtime.CompilerServices;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
-public partial class GameController : MonoBehaviour
+public class GameController : MonoBehaviour
 {
     public class GameplaySettings
     {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using UnityEngine;
 
-public partial class GameControllerSwitch : MonoBehaviour
+public class GameControllerSwitch : MonoBehaviour
 {
     public AudioSource musictrack;
     public int numplayers = 1;

@@ -1,7 +1,7 @@
 // Stand-in for the game's GlobalVariables (static settings and results shared between scenes).
 using System.Collections.Generic;
 
-public static partial class GlobalVariables
+public static class GlobalVariables
 {
     public static SavedCardCollection localsave = new SavedCardCollection();
     public static string sortmode = "default";

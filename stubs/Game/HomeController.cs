@@ -5,7 +5,7 @@ using SimpleFileBrowser;
 using UnityEngine;
 using UnityEngine.UI;
 
-public partial class HomeController : MonoBehaviour
+public class HomeController : MonoBehaviour
 {
     // Names of the game methods that ran, in order (button clicks, saves, native setting changes).
     public List<string> calls = new List<string>();

@@ -1,7 +1,7 @@
 // Stand-in for the game's LEGUITab (a panel tab of the level editor).
 using UnityEngine;
 
-public partial class LEGUITab : MonoBehaviour
+public class LEGUITab : MonoBehaviour
 {
     public bool tab_activated;
 }

@@ -2,7 +2,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-public partial class LEJukeboxController : MonoBehaviour
+public class LEJukeboxController : MonoBehaviour
 {
     public bool audio_loaded;
     public bool playing;

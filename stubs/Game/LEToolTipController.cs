@@ -1,7 +1,7 @@
 // Stand-in for the game's LEToolTipController (the level editor's note details tooltip).
 using UnityEngine;
 
-public partial class LEToolTipController : MonoBehaviour
+public class LEToolTipController : MonoBehaviour
 {
     public bool visible;
 }

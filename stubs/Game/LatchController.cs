@@ -1,7 +1,7 @@
 // Stand-in for the game's LatchController (the vessel's latch puzzle).
 using UnityEngine;
 
-public partial class LatchController : MonoBehaviour
+public class LatchController : MonoBehaviour
 {
     public GameObject[] latchbuttons;
     private int num_s;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
-public partial class LatencyController : MonoBehaviour
+public class LatencyController : MonoBehaviour
 {
     public List<string> calls = new List<string>();
     public int avg_latency;

@@ -3,7 +3,7 @@ using System.Runtime.CompilerServices;
 using UnityEngine;
 using UnityEngine.UI;
 
-public partial class LeaderboardManager : MonoBehaviour
+public class LeaderboardManager : MonoBehaviour
 {
     public GameObject fullwindow;
     public GameObject helppanel;

@@ -6,7 +6,7 @@ using System.Runtime.CompilerServices;
 using UnityEngine;
 using UnityEngine.UI;
 
-public partial class LevelEditorController : MonoBehaviour
+public class LevelEditorController : MonoBehaviour
 {
     // main and NORMAL are the same state 0 (the mod uses both spellings).
     public enum editorstates { main = 0, NORMAL = 0, playing = 1, default_jukebox = 2, STATS = 3, lockedin = 4 }

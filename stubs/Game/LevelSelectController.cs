@@ -4,7 +4,7 @@ using System.Runtime.CompilerServices;
 using UnityEngine;
 using UnityEngine.UI;
 
-public partial class LevelSelectController : MonoBehaviour
+public class LevelSelectController : MonoBehaviour
 {
     public CollectionChooser collection_chooser;
     public LeaderboardManager leaderboardmanager;

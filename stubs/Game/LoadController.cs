@@ -2,7 +2,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-public partial class LoadController : MonoBehaviour
+public class LoadController : MonoBehaviour
 {
     public Text facttext;
 }

@@ -1,7 +1,7 @@
 // Stand-in for the game's LockController (the two-key lock screen).
 using UnityEngine;
 
-public partial class LockController : MonoBehaviour
+public class LockController : MonoBehaviour
 {
     public GameObject textcanvas;
     public GameObject buttonspanel;

@@ -2,7 +2,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-public partial class PauseCanvasController : MonoBehaviour
+public class PauseCanvasController : MonoBehaviour
 {
     public GameController gamecontroller;
     public bool done_animating;

@@ -1,7 +1,7 @@
 // Stand-in for the game's PlaytestAnims (playtest notice with an OK button).
 using UnityEngine;
 
-public partial class PlaytestAnims : MonoBehaviour
+public class PlaytestAnims : MonoBehaviour
 {
     public GameObject factpanel;
     public int okclicks;

@@ -3,7 +3,7 @@ using System.Runtime.CompilerServices;
 using UnityEngine;
 using UnityEngine.UI;
 
-public partial class PointSceneController : MonoBehaviour
+public class PointSceneController : MonoBehaviour
 {
     public bool allow_navigatewithkeys;
     public bool clickedleave;

@@ -1,7 +1,7 @@
 // Stand-in for the game's RadioButtonGroup (a row of mutually exclusive option buttons).
 using UnityEngine;
 
-public partial class RadioButtonGroup : MonoBehaviour
+public class RadioButtonGroup : MonoBehaviour
 {
     public GameObject[] buttons;
     public int current_value;

@@ -1,7 +1,7 @@
 // Stand-in for the game's save-warning animation object held by BrandingController.saveanim.
 using UnityEngine;
 
-public partial class SaveAnimController : MonoBehaviour
+public class SaveAnimController : MonoBehaviour
 {
     public CanvasGroup savecanvas;
     public GameObject savetext;

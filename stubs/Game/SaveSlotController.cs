@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Localization.Components;
 
-public partial class SaveSlotController : MonoBehaviour
+public class SaveSlotController : MonoBehaviour
 {
     public StringLocalizer string_localizer;
     public GameObject titletext;

@@ -1,7 +1,7 @@
 // Stand-in for the game's SettingsKeyboardButtonSelector (one key of the keyboard bindings grid).
 using UnityEngine;
 
-public partial class SettingsKeyboardButtonSelector : MonoBehaviour
+public class SettingsKeyboardButtonSelector : MonoBehaviour
 {
     public bool selected;
 

@@ -1,7 +1,7 @@
 // Stand-in for the game's SingleNoteController (one note in the level editor).
 using UnityEngine;
 
-public partial class SingleNoteController : MonoBehaviour
+public class SingleNoteController : MonoBehaviour
 {
     public float val_change;
     public float val_startpos;

@@ -1,5 +1,5 @@
 // Stand-in for the game's SingleTrackData (one track of the level-select list).
-public partial class SingleTrackData
+public class SingleTrackData
 {
     public int difficulty;
     public bool is_favorite;

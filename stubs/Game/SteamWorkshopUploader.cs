@@ -2,7 +2,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-public partial class SteamWorkshopUploader : MonoBehaviour
+public class SteamWorkshopUploader : MonoBehaviour
 {
     public bool upload_clicked;
     public bool update_upload_clicked;

@@ -2,7 +2,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-public partial class StringLocalizer : MonoBehaviour
+public class StringLocalizer : MonoBehaviour
 {
     // The texts the host sets, by key.
     public readonly Dictionary<string, string> strings = new Dictionary<string, string>();

@@ -1,7 +1,7 @@
 // Stand-in for the game's TextSlidesController (a set of text slides shown one after another).
 using UnityEngine;
 
-public partial class TextSlidesController : MonoBehaviour
+public class TextSlidesController : MonoBehaviour
 {
     public GameObject textslides_obj;
 }

@@ -2,7 +2,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-public partial class TitleScreenController : MonoBehaviour
+public class TitleScreenController : MonoBehaviour
 {
     public Text versiontxt;
     public GameObject[] buttons;

@@ -3,7 +3,7 @@ using System.Runtime.CompilerServices;
 using UnityEngine;
 using UnityEngine.UI;
 
-public partial class TootVesselPostGameScript : MonoBehaviour
+public class TootVesselPostGameScript : MonoBehaviour
 {
     public GameObject btn_cont_dialogue;
     public Text diagsub;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
-public partial class TromboneCustomizer : MonoBehaviour
+public class TromboneCustomizer : MonoBehaviour
 {
     public Slider[] color_sliders;
     public Text[] slider_values;

@@ -2,7 +2,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-public partial class TutorialController : MonoBehaviour
+public class TutorialController : MonoBehaviour
 {
     public bool btn_play_shown;
     public GameObject btn_play;
