@@ -393,7 +393,7 @@ namespace Tests
             hc.controlspanel = Obj("controls", hc.fullsettingspanel, false);
             Btn("Key bindings", hc.controlspanel, "openKeyboardBindingPanel", hc);
             hc.controlspanel_keyboard = Obj("keyboard", null, false);
-            var keys = new[] { ("A", 0f, 100f), ("D", 0f, 0f), ("S", 100f, 100f) };
+            var keys = new[] { ("D", 0f, 0f), ("A", 0f, 100f), ("S", 100f, 100f) }; // the bottom row first in the array
             hc.keyboard_buttons = new SettingsKeyboardButtonSelector[3];
             for (int i = 0; i < 3; i++)
                 hc.keyboard_buttons[i] = Btn(keys[i].Item1, hc.controlspanel_keyboard, y: keys[i].Item3, x: keys[i].Item2)
@@ -565,6 +565,14 @@ namespace Tests
             Heard("New songs", Loc.Get("home_opened"));
             Tap(KeyCode.Return);
             Assert.Equal(new[] { "btnclick1" }, hc.calls); // settings still off screen: the menu has the keys
+            hc.fullsettingspanel.transform.localPosition = new Vector3(0, 0, 0);
+            Frames(3);
+            hc.fullsettingspanel.SetActive(false);
+            Frames(1);
+            hc.fullsettingspanel.SetActive(true);
+            Frames(2);
+            Heard(Loc.Get("settings_not_found"), Loc.Get("settings_not_found")); // once per showing of an empty panel
+            hc.fullsettingspanel.SetActive(false);
 
             hc.fullcreditspanel = Obj("credits");
             Txt("Made by people", hc.fullcreditspanel);

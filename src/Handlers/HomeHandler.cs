@@ -49,6 +49,7 @@ namespace TromboneChampAccessibility.Handlers
         private bool _controlTestAnnounced;
         private bool _numPlayersAnnounced;
         private bool _secretPanelAnnounced;
+        private bool _settingsScanEmpty;
 
         // Credits panel navigation
         private int  _creditsIndex;           // 0=content, 1=Open Extended Credits button
@@ -198,13 +199,18 @@ namespace TromboneChampAccessibility.Handlers
                 return;
             }
 
-            // Native settings panel open without the custom settings UI: open it.
+            // Native settings panel open without the custom settings UI: open it. A panel with
+            // nothing to scan is not scanned again until it is shown anew, so it is reported once.
             if (IsSettingsPanelOpen())
             {
-                if (!_settingsUI.IsActive)
+                if (!_settingsUI.IsActive && !_settingsScanEmpty)
+                {
                     _settingsUI.Open(_controller);
+                    _settingsScanEmpty = !_settingsUI.IsActive;
+                }
                 return;
             }
+            _settingsScanEmpty = false;
 
             // Announce on first activation
             if (!_menuAnnounced)
@@ -384,6 +390,7 @@ namespace TromboneChampAccessibility.Handlers
                 case 6:
                     _controller.btnclick7();
                     _settingsUI.Open(_controller);
+                    _settingsScanEmpty = !_settingsUI.IsActive;
                     break;
                 case 7: _controller.btnclick8(); break;
                 case 8: _controller.btnclick_leveleditor(); break;
@@ -1410,6 +1417,7 @@ namespace TromboneChampAccessibility.Handlers
             _howToPendingAnnounce = false;
             _howToTimer = 0f;
             _settingsUI.Close();
+            _settingsScanEmpty = false;
             _calibrationHandler.Reset();
             _bufferSettingsHandler.Reset();
             _keyboardBindingHandler.Reset();

@@ -166,13 +166,14 @@ namespace TromboneChampAccessibility.Handlers
         }
 
         /// <summary>
-        /// Returns the first available action key, otherwise Save.
+        /// Returns the first available action key in grid order, otherwise Save.
         /// </summary>
         private int FirstAvailableIndex()
         {
-            for (int i = 0; i < KeyCount; i++)
+            for (int i = 0; i < (_gridOrder != null ? _gridOrder.Length : KeyCount); i++)
             {
-                if (IsKeyAvailable(i)) return i;
+                int candidate = _gridOrder != null ? _gridOrder[i] : i;
+                if (IsKeyAvailable(candidate)) return candidate;
             }
             return KeyCount;
         }
