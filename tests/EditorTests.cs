@@ -274,14 +274,22 @@ namespace Tests
             Tap(KeyCode.Return);
             Assert.Equal(8f, c.current_beat);
             AssertSaid(Loc.Get("editor_ui_playhead_position", "8", "4.00"));
+            Tap(KeyCode.Return);
+            Spoken.Clear();
             Tap(KeyCode.Escape);
-            Tap(KeyCode.Escape);
-            AssertSaid(Loc.Get("editor_ui_mode_off"));
+            Heard(Loc.Get("editor_ui_playhead_position", "8", "4.00")); // a cancelled prompt goes back to its item
 
+            // Ctrl+S, F7 and F8 keep their shortcuts in browse mode; F8 leaves it for the piano recorder.
             Hold(KeyCode.LeftControl, KeyCode.S);
             Assert.Equal(1, c.last_save_click);
             Tap(KeyCode.F7);
             Assert.Equal(2f, c.current_beat);
+            Tap(KeyCode.Escape);
+            Tap(KeyCode.Escape);
+            AssertSaid(Loc.Get("editor_ui_mode_off"));
+            Tap(KeyCode.F6);
+            Tap(KeyCode.F8);
+            AssertSaid(Loc.Get("editor_piano_mode_on"));
         }
 
         // Job 4: the piano recorder.
@@ -447,6 +455,9 @@ namespace Tests
             Tap(KeyCode.DownArrow);
             AssertSaid("Title");
             Tap(KeyCode.Return);
+            Tap(KeyCode.W); // typed into the field, not editor shortcuts
+            Tap(KeyCode.Space);
+            Assert.False(c.waveform_shown || c.jukebox_script.playing);
             title.text = "My chart";
             Frames(1);
             AssertSaid("My chart");

@@ -1477,11 +1477,12 @@ namespace TromboneChampAccessibility.Handlers {
         /// </summary>
         private void HandlePrompt(LevelEditorController controller) {
             if (InputHelper.Cancel) {
+                PromptKind cancelled = _promptKind;
                 _promptKind = PromptKind.None; _promptBuffer = string.Empty; EscapeGuard.Consume();
-                // Cancel re-announces the chain action list if that is where the prompt came from,
-                // otherwise the chain list entry. A cancelled jump-beat prompt therefore also
-                // speaks the chain entry.
-                if (_browsingChainActions) AnnounceEventChainAction(); else AnnounceEventChainCurrent(); return;
+                // Cancel re-announces the browse item a jump-beat prompt came from, the chain
+                // action list if that is where the prompt came from, otherwise the chain list entry.
+                if (cancelled == PromptKind.JumpBeat) AnnounceCurrent(controller);
+                else if (_browsingChainActions) AnnounceEventChainAction(); else AnnounceEventChainCurrent(); return;
             }
             if (Input.GetKeyDown(KeyCode.Backspace) && _promptBuffer.Length > 0) { _promptBuffer = _promptBuffer.Substring(0, _promptBuffer.Length - 1); ScreenReader.SayQueued(_promptBuffer.Length == 0 ? Loc.Get("editor_empty") : _promptBuffer); return; }
             string typed = Input.inputString;

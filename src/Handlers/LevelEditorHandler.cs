@@ -1894,14 +1894,14 @@ namespace TromboneChampAccessibility.Handlers
         }
 
         /// <summary>
-        /// Returns true whenever a native text box, file browser, modal, popup or
-        /// the copy menu is currently in the foreground of the editor.
+        /// Returns true whenever a native text box, file browser, workshop uploader, modal, popup
+        /// or the copy menu is currently in the foreground of the editor.
         /// </summary>
         private bool HasNativeForegroundEditorInput()
         {
             try
             {
-                if (_fileBrowserHandler.IsOpen || ModalOpen() || LyricPopupOpen() || BgeventPopupOpen() || CopyMenuOpen())
+                if (_fileBrowserHandler.IsOpen || _workshopUploaderHandler.IsOpen || ModalOpen() || LyricPopupOpen() || BgeventPopupOpen() || CopyMenuOpen())
                     return true;
                 FieldInfo[] fields = typeof(LevelEditorController).GetFields(BindingFlags.Instance | BindingFlags.NonPublic);
                 for (int i = 0; i < fields.Length; i++)
@@ -1935,6 +1935,10 @@ namespace TromboneChampAccessibility.Handlers
             if (handler.BgeventPopupOpen()) return true;
             if (handler._uiNavigator.IsActive)
             {
+                // F7, F8 and Ctrl+S keep their shortcuts in browse mode; every other key browses.
+                if ((Input.GetKeyDown(KeyCode.F7) || Input.GetKeyDown(KeyCode.F8) || Input.GetKeyDown(KeyCode.S))
+                    && handler._uiNavigator.TryHandleAdditionalShortcut(controller))
+                    return true;
                 handler._uiNavigator.HandleInput(controller);
                 return true;
             }
