@@ -515,8 +515,8 @@ namespace Tests
         public void SwitchKeysSilenceLyricsGuideAndNoteNamesAndAccessibilityOffHandsBackTheGame()
         {
             var gc = Song(Note(3, 1, 0), Note(20, 1, 0));
-            gc.lyricdata_pos.Add(new[] { 1f });
-            gc.lyricdata_txt.Add("la la");
+            gc.lyricdata_pos.AddRange(new[] { new[] { 1f }, new[] { 2f } });
+            gc.lyricdata_txt.AddRange(new[] { "la la", "da da" });
             Frames(2);
             try
             {
@@ -525,6 +525,9 @@ namespace Tests
                 Mode(() => GameplayHandler.IsFreePlayActive);
                 RunTo(gc.musictrack, 1.5f);
                 Assert.False(Said("la la"));
+                Tap(KeyCode.F11); // back on: the line missed stays unspoken, the next one comes on time
+                RunTo(gc.musictrack, 2.2f);
+                Assert.True(Said("da da") && !Said("la la"));
                 Assert.All(NoteReader.Instance.GetComponent<AudioSource>().LastBlock, v => Assert.Equal(0f, v));
                 Hold(KeyCode.A, 3);
                 Assert.Equal(-13 * 13.75f, Y(gc.pointer));
@@ -542,6 +545,27 @@ namespace Tests
                 ModSettings.AccessibilityEnabled = ModSettings.LyricsEnabled = true;
                 ModSettings.NoteReaderEnabled = ModSettings.PianoNoteAnnounceEnabled = true;
             }
+        }
+
+        [Fact]
+        public void SwitchLyricsComeOnTheirChartBeatAndNotInABurstAfterF11()
+        {
+            var gc = SwitchSong(Note(12, 1, 0));
+            gc.latency_offset = 0.25f; // half a beat
+            gc.lyricdata_pos.AddRange(new[] { new[] { 1f }, new[] { 2f } });
+            gc.lyricdata_txt.AddRange(new[] { "la la", "da da" });
+            Frames(2);
+            try
+            {
+                Tap(KeyCode.F11);
+                RunTo(gc.musictrack, 1.7f);
+                Tap(KeyCode.F11);
+                RunTo(gc.musictrack, 2.3f);
+                Assert.False(Said("la la") || Said("da da"));
+                RunTo(gc.musictrack, 2.6f);
+                Assert.True(Said("da da"));
+            }
+            finally { ModSettings.LyricsEnabled = true; }
         }
 
         [Fact]

@@ -744,8 +744,6 @@ namespace TromboneChampAccessibility.Handlers
 
         private void AnnounceLyrics()
         {
-            if (!ModSettings.LyricsEnabled) return;
-
             try
             {
                 if (_lyricdataPosField == null || _lyricdataTxtField == null) return;
@@ -758,13 +756,13 @@ namespace TromboneChampAccessibility.Handlers
                 float beatPos = GetCurrentBeat(_gc);
 
                 // Every lyric whose beat has passed is spoken, in order, so several lyrics can be
-                // read in a single frame after a skip.
+                // read in a single frame after a skip; while lyrics are off they pass unspoken.
                 while (_lastLyricIndex + 1 < lyricPos.Count &&
                        lyricPos[_lastLyricIndex + 1][0] <= beatPos)
                 {
                     _lastLyricIndex++;
                     string txt = lyricTxt[_lastLyricIndex];
-                    if (!string.IsNullOrWhiteSpace(txt))
+                    if (ModSettings.LyricsEnabled && !string.IsNullOrWhiteSpace(txt))
                         ScreenReader.SayQueued(txt);
                 }
             }

@@ -70,7 +70,7 @@ namespace TromboneChampAccessibility.Handlers
 
         void AnnounceLyrics()
         {
-            if (!ModSettings.LyricsEnabled || _controller == null || _controller.musictrack == null) return;
+            if (_controller == null || _controller.musictrack == null) return;
             try
             {
                 var pos = _lyricPositionsField != null ? _lyricPositionsField.GetValue(_controller) as List<float[]> : null;
@@ -79,19 +79,19 @@ namespace TromboneChampAccessibility.Handlers
                 var tempoField = typeof(GameControllerSwitch).GetField("tempo", BindingFlags.NonPublic | BindingFlags.Instance);
                 float tempo = tempoField != null ? (float)tempoField.GetValue(_controller) : 0;
                 if (tempo <= 0) return;
-                // Seconds are converted to beats here; for example, 30 s at 120 tempo gives beat
-                // 60.
-                float currentBeat = _controller.musictrack.time * tempo / 60f;
+                // The chart's time (the track's, less the note and latency offsets, as the note
+                // reader reads it) is converted to beats; for example, 30 s at 120 tempo gives beat 60.
+                float currentBeat = (_controller.musictrack.time - _controller.noteoffset - _controller.latency_offset) * tempo / 60f;
                 for (int i = _lastLyricIndex + 1; i < pos.Count && i < txt.Count; i++)
                 {
                     if (pos[i] == null || pos[i].Length == 0) continue;
                     // Stops at the first line still in the future, so positions must be in
                     // ascending beat order. _lastLyricIndex makes sure each line is spoken only
-                    // once.
+                    // once, and lines passed while lyrics are off go unspoken.
                     if (pos[i][0] > currentBeat) break;
                     _lastLyricIndex = i;
                     string line = GameTextReader.StripRichText(txt[i]);
-                    if (!string.IsNullOrEmpty(line)) ScreenReader.SayQueued(line);
+                    if (ModSettings.LyricsEnabled && !string.IsNullOrEmpty(line)) ScreenReader.SayQueued(line);
                 }
             }
             catch { }
