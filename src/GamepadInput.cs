@@ -161,9 +161,10 @@ namespace TromboneChampAccessibility
                     }
                 }
 
-                // Unity is used only when Rewired has no joystick at all.
+                // Unity is used only when Rewired has no joystick at all. An unplugged pad stays in
+                // Unity's list with an empty name, so only a named entry counts.
                 if (_rwController == null)
-                    _unityFallback = Input.GetJoystickNames().Length > 0;
+                    _unityFallback = Array.Exists(Input.GetJoystickNames(), name => !string.IsNullOrEmpty(name));
 
                 // HID is initialised only when neither Rewired nor Unity reports a pad.
                 if (_rwController == null && !_unityFallback)

@@ -259,7 +259,7 @@ namespace TromboneChampAccessibility
 
         public void Update()
         {
-            if (_gc == null || _notes.Count == 0) return;
+            if (_gc == null || (_notes.Count == 0 && (_leveldataField?.GetValue(_gc) as List<float[]>) == _lastLeveldata)) return;
 
             if (!IsActive() || GetBool(_pausedField) || GetBool(_quittingField) ||
                 _gc.musictrack == null || !_gc.musictrack.isPlaying)
@@ -283,7 +283,7 @@ namespace TromboneChampAccessibility
                 _countdownTargetNoteIndex = 0;
                 _countdownDone = false;
                 _lastCountdownBeat = int.MinValue;
-                if (_notes.Count == 0) return;
+                if (_notes.Count == 0) { _targetOn = false; _targetFreq = 0f; return; }
             }
 
             // Detect tempo change; the tempo is rechecked every frame.

@@ -380,8 +380,8 @@ namespace TromboneChampAccessibility
             if (string.IsNullOrEmpty(text)) return string.Empty;
             caret = ClampCaret(caret, text.Length);
             // Searching from caret - 1 means a caret just after a newline belongs to the new line,
-            // not the one the newline ends.
-            int start = text.LastIndexOf('\n', Mathf.Max(0, caret - 1));
+            // not the one the newline ends; at caret 0 there is nothing before it.
+            int start = caret > 0 ? text.LastIndexOf('\n', caret - 1) : -1;
             start = start < 0 ? 0 : start + 1;
             int end = text.IndexOf('\n', caret);
             if (end < 0) end = text.Length;

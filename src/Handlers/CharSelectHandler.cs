@@ -603,9 +603,9 @@ namespace TromboneChampAccessibility.Handlers
             if (string.IsNullOrEmpty(value)) return Loc.Get("input_empty");
             caret = Mathf.Clamp(caret, 0, value.Length);
             // LastIndexOf searches backward from caret-1, so a caret right after a newline still
-            // finds the line that the newline ends. Max(0, ...) keeps the start index valid when
-            // the caret is at 0.
-            int start = value.LastIndexOf('\n', Mathf.Max(0, caret - 1));
+            // finds the line that the newline ends. At caret 0 nothing precedes it, so the line
+            // starts at 0.
+            int start = caret > 0 ? value.LastIndexOf('\n', caret - 1) : -1;
             int end = value.IndexOf('\n', caret);
             int line = start < 0 ? 0 : start + 1;
             return value.Substring(line, (end < 0 ? value.Length : end) - line);

@@ -516,7 +516,7 @@ namespace TromboneChampAccessibility.Handlers
             if (string.IsNullOrEmpty(value)) return value;
             // Searches back from the character before the caret, so a caret just after a newline
             // stays on its own line.
-            int previous = value.LastIndexOf('\n', Mathf.Max(0, caret - 1));
+            int previous = caret > 0 ? value.LastIndexOf('\n', caret - 1) : -1;
             int next = value.IndexOf('\n', caret);
             return value.Substring(previous < 0 ? 0 : previous + 1, (next < 0 ? value.Length : next) - (previous < 0 ? 0 : previous + 1));
         }

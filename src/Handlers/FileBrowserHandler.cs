@@ -727,8 +727,8 @@ namespace TromboneChampAccessibility.Handlers
         {
             if (string.IsNullOrEmpty(value)) return value;
             // caret - 1 makes a caret just after '\n' still count as the start of the next line.
-            // Max keeps the index at 0 or above.
-            int previous = value.LastIndexOf('\n', Mathf.Max(0, caret - 1));
+            // At caret 0 nothing precedes it, so the line starts at 0.
+            int previous = caret > 0 ? value.LastIndexOf('\n', caret - 1) : -1;
             int next = value.IndexOf('\n', caret);
             int start = previous < 0 ? 0 : previous + 1;
             int end = next < 0 ? value.Length : next;

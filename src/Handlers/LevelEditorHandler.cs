@@ -1501,7 +1501,7 @@ namespace TromboneChampAccessibility.Handlers
             caret = Mathf.Clamp(caret, 0, value.Length);
             // Finds the line around the caret. For "ab\ncd" with caret 4, the previous newline is
             // at 2 and there is no next one, so "cd" is returned.
-            int previous = value.LastIndexOf('\n', Mathf.Max(0, caret - 1));
+            int previous = caret > 0 ? value.LastIndexOf('\n', caret - 1) : -1;
             int next = value.IndexOf('\n', caret);
             int start = previous < 0 ? 0 : previous + 1;
             int end = next < 0 ? value.Length : next;
