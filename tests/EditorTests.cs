@@ -290,6 +290,15 @@ namespace Tests
             Tap(KeyCode.F6);
             Tap(KeyCode.F8);
             AssertSaid(Loc.Get("editor_piano_mode_on"));
+
+            // The stats view's playback group ends with the tooltips: it offers no creation commands.
+            Tap(KeyCode.Escape);
+            Tap(KeyCode.F6);
+            c.current_editor_state = LevelEditorController.editorstates.STATS;
+            Tap(KeyCode.Return);
+            Spoken.Clear();
+            Tap(KeyCode.UpArrow);
+            Heard(Loc.Get("editor_ui_toggle_tooltip"));
         }
 
         // Job 4: the piano recorder.
@@ -426,6 +435,7 @@ namespace Tests
             Dropdown visibility = Row<Dropdown>("Visibility", window);
             visibility.options.Add(new Dropdown.OptionData("Public"));
             visibility.options.Add(new Dropdown.OptionData("Private"));
+            Label("Public", visibility.gameObject); // the caption shows the chosen option
             GameObject mature = Obj("MatureCheck", window, false);
             GameObject error = Obj("UserError", null, false);
             Label("A title is needed", error);
@@ -459,11 +469,13 @@ namespace Tests
             Tap(KeyCode.Space);
             Assert.False(c.waveform_shown || c.jukebox_script.playing);
             title.text = "My chart";
+            Label("My chart", title.gameObject); // the field shows its text
             Frames(1);
             AssertSaid("My chart");
             Tap(KeyCode.Return);
             Assert.Equal(0, u.last_parsed_desc);
             Assert.False(title.isFocused);
+            AssertSaid("Title: My chart");
 
             Tap(KeyCode.DownArrow);
             Tap(KeyCode.RightArrow);

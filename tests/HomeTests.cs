@@ -348,7 +348,7 @@ namespace Tests
             Tap(KeyCode.Return);
             Tap(KeyCode.DownArrow);
             Tap(KeyCode.Return);
-            Heard("42 ms", "Jump, " + Loc.Get("radio_unselected"), "Reset", "Reset. 0 ms", "0 ms", "Confirm", Loc.Get("home_opened"));
+            Heard("42 ms", "Jump, " + Loc.Get("radio_unselected"), "Reset", "Reset. 0 ms", "Confirm", Loc.Get("home_opened"));
             Assert.Equal(new[] { "clickConfirm" }, lc.calls);
         }
 
@@ -457,7 +457,7 @@ namespace Tests
             Tap(KeyCode.DownArrow);
             Tap(KeyCode.RightArrow);
             string open = "Songs folder: /song2: Open. " + Loc.Get("collections_show_folder");
-            Heard("Songs folder: Choose. " + Loc.Get("collections_choose_folder"), open, open, "Show selector: Off", "Show selector: On");
+            Heard("Songs folder: /song2: Choose. " + Loc.Get("collections_choose_folder"), open, open, "Show selector: Off", "Show selector: On");
             Assert.Equal(new[] { "showFolderInFinder 0" }, hc.calls);
 
             // The page's popups are read and closed through the game.

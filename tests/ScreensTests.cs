@@ -194,8 +194,9 @@ namespace Tests
             var first = Txt("Long ago", c.tsc.textslides_obj).gameObject;
             var second = Txt("A trombone", c.tsc.textslides_obj, false).gameObject;
             Frames(2);
+            second.SetActive(true); // the next slide comes in while the first fades out
+            Frames(3);
             first.SetActive(false);
-            second.SetActive(true);
             Frames(2);
             Heard(Loc.Get("story_intro"), "Long ago", "A trombone");
             Tap(KeyCode.Escape);
@@ -210,8 +211,9 @@ namespace Tests
             var first = Txt("The end nears", c.allslides).gameObject;
             var second = Txt("One last song", c.allslides, false).gameObject;
             Frames(2);
+            second.SetActive(true); // the next slide comes in while the first fades out
+            Frames(3);
             first.SetActive(false);
-            second.SetActive(true);
             Frames(2);
             Heard(Loc.Get("finallevel_opened"), "The end nears", "One last song");
         }
@@ -223,6 +225,7 @@ namespace Tests
             c.tsc = Obj("tsc").AddComponent<TextSlidesController>();
             c.tsc.textslides_obj = Obj("slides");
             Txt("Thank you", c.tsc.textslides_obj);
+            Txt("Goodbye", c.tsc.textslides_obj); // two slides active at once: each is read once
             c.youdidit_text = Obj("youdidit", null, false);
             Txt("You did it!", c.youdidit_text);
             c.credits_obj = Obj("credits", null, false);
@@ -232,7 +235,7 @@ namespace Tests
             Frames(1);
             c.credits_obj.SetActive(true);
             Frames(2);
-            Heard(Loc.Get("credits_opened"), "Thank you", "You did it!", "Made by many");
+            Heard(Loc.Get("credits_opened"), "Thank you", "Goodbye", "You did it!", "Made by many");
         }
 
         [Fact]

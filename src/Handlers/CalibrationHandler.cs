@@ -124,8 +124,9 @@ namespace TromboneChampAccessibility.Handlers
             if (_lc != null && _lc.avg_latency != _lastAnnouncedLatency)
             {
                 _lastAnnouncedLatency = _lc.avg_latency;
-                // Left/Right already speaks the new value in AdjustSlider, so this only reports
-                // changes made by other means, such as reset or measurements.
+                // Left/Right already speaks the new value in AdjustSlider and reset in its own
+                // announcement, so this only reports changes made by other means, such as
+                // measurements.
                 if (!InputHelper.NavLeft && !InputHelper.NavRight)
                     ScreenReader.SayQueued(
                         $"{_lc.avg_latency} ms");
@@ -182,6 +183,7 @@ namespace TromboneChampAccessibility.Handlers
                     _lc.clickReset();
                     ScreenReader.SayQueued(
                         ReadButtonText("btn_reset") + ". " + _lc.avg_latency + " ms");
+                    _lastAnnouncedLatency = _lc.avg_latency;
                     break;
                 case ItemConfirm:
                     _lc.clickConfirm();

@@ -50,9 +50,9 @@ namespace TromboneChampAccessibility.Handlers
                 for (int i = 0; i < _textSlidesObj.transform.childCount; i++)
                 {
                     var child = _textSlidesObj.transform.GetChild(i).gameObject;
-                    // Only the first active child is read each frame; an index already spoken is
-                    // skipped until another slide becomes active.
-                    if (child.activeInHierarchy && i != _lastSlideIndex)
+                    // Only the first active child is read each frame; a slide at or before the
+                    // last one spoken is skipped, so one still fading out is not read again.
+                    if (child.activeInHierarchy && i > _lastSlideIndex)
                     {
                         _lastSlideIndex = i;
                         string text = GameTextReader.GetVisibleNonButtonText(child);

@@ -242,7 +242,7 @@ namespace TromboneChampAccessibility.Handlers
                 // shares the method name.
                 if (actual == method && (method != "showFolderInFinder" || calledFolder == folder))
                 {
-                    AddButton(button, actual, calledFolder, subject, actionKey);
+                    AddButton(button, actual, folder, subject, actionKey);
                     // Takes the first matching active button; further matches are left to the
                     // general scan in Rebuild.
                     break;

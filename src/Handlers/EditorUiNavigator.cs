@@ -324,7 +324,7 @@ namespace TromboneChampAccessibility.Handlers {
                         Command.ToggleSpeed, Command.ToggleMute, Command.BackingVolume, Command.ToggleAutoToot,
                         Command.ToggleTromboneMute, Command.ToggleTooltip
                     });
-                    if (controller.current_editor_state == LevelEditorController.editorstates.STATS) {
+                    if (controller.current_editor_state != LevelEditorController.editorstates.STATS) {
                         result.AddRange(new[] {
                             Command.NewNoteAtPlayhead, Command.NewLyricAtPlayhead, Command.NewBackgroundEventAtPlayhead, Command.NewImprovZoneAtPlayhead
                         });

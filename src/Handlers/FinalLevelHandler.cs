@@ -41,9 +41,9 @@ namespace TromboneChampAccessibility.Handlers
                 {
                     var child = _controller.allslides.transform.GetChild(i).gameObject;
                     if (!child.activeInHierarchy) continue;
-                    // Only a slide that differs from the last one read is spoken, and the loop
-                    // stops at the first such slide, so each slide is read once per activation.
-                    if (i == _lastSlideIndex) continue;
+                    // Only a slide after the last one read is spoken, and the loop stops at the
+                    // first such slide, so each slide is read once even while two are active.
+                    if (i <= _lastSlideIndex) continue;
                     _lastSlideIndex = i;
                     string txt = GameTextReader.GetVisibleNonButtonText(child.gameObject);
                     if (!string.IsNullOrEmpty(txt))

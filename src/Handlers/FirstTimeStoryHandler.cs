@@ -74,9 +74,9 @@ namespace TromboneChampAccessibility.Handlers
             {
                 var child = _textSlidesObj.transform.GetChild(i).gameObject;
                 if (!child.activeInHierarchy) continue;
-                // A slide that stays active is not spoken again; the first active slide that
-                // differs from the last one read is spoken and the loop stops.
-                if (i == _lastSlideIndex) continue;
+                // A slide that stays active is not spoken again; the first active slide after
+                // the last one read is spoken and the loop stops.
+                if (i <= _lastSlideIndex) continue;
                 _lastSlideIndex = i;
                 string text = GameTextReader.GetVisibleNonButtonText(child.gameObject);
                 if (!string.IsNullOrEmpty(text))

@@ -59,8 +59,8 @@ namespace TromboneChampAccessibility.Handlers
 
                 if (InputHelper.NavDown || InputHelper.NavUp)
                 {
-                    // With three entries, up and down both step forward: 0, 1, 2, 0.
-                    _currentIndex = (_currentIndex + 1) % 3;
+                    // Three entries: down steps forward (0, 1, 2, 0) and up steps back (0, 2, 1, 0).
+                    _currentIndex = (_currentIndex + (InputHelper.NavUp ? 2 : 1)) % 3;
                     AnnounceButton();
                 }
                 else if (InputHelper.Confirm)

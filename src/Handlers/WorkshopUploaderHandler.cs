@@ -635,15 +635,16 @@ namespace TromboneChampAccessibility.Handlers
         private static void ConsumeCancel() { if (InputHelper.Cancel) EscapeGuard.Consume(); }
 
         /// <summary>
-        /// The label is searched for in the control's own visible text, then its parent's, then the
+        /// The control's own text is its value (an input's text, a dropdown's caption), so the label
+        /// is searched for in the visible text of the objects beside it under its parent, then the
         /// localized fallback key.
         /// </summary>
         private static string LabelFor(Selectable selectable, string fallback)
         {
-            string value = GameTextReader.GetVisibleNonButtonText(selectable.gameObject);
-            if (!string.IsNullOrEmpty(value)) return value;
+            string value = null;
             Transform parent = selectable.transform.parent;
-            if (parent != null) value = GameTextReader.GetVisibleNonButtonText(parent.gameObject);
+            for (int i = 0; parent != null && i < parent.childCount && string.IsNullOrEmpty(value); i++)
+                if (parent.GetChild(i) != selectable.transform) value = GameTextReader.GetVisibleNonButtonText(parent.GetChild(i).gameObject);
             return string.IsNullOrEmpty(value) ? Loc.Get(fallback) : value;
         }
 
