@@ -1077,10 +1077,10 @@ namespace TromboneChampAccessibility
                 GameObject panel = GetGameObjectControl(panelField);
                 if (panel == null) return;
 
-                var currentPopup = typeof(HomeController).GetField("currentpopup", BindingFlags.NonPublic | BindingFlags.Instance);
+                var currentPopupField = typeof(HomeController).GetField("currentpopup", BindingFlags.NonPublic | BindingFlags.Instance);
                 // currentpopup is set first because the native save-close routine acts on whatever
                 // popup is current; an inactive panel is skipped after that.
-                currentPopup?.SetValue(_hc, panel);
+                currentPopupField?.SetValue(_hc, panel);
                 if (!panel.activeInHierarchy) return;
 
                 InvokeHomeMethod(methodName);

@@ -90,13 +90,13 @@ namespace TromboneChampAccessibility
             // HID hat presses count only when the previous hat position wasn't already
             // pointing that way.
             int hatNow = -1; // -1 = centered
-            bool hatAckUp = false, hatAckDn = false, hatAckLt = false, hatAckRt = false;
+            bool hatIsUp = false, hatIsDn = false, hatIsLt = false, hatIsRt = false;
             if (HidGamepad.Available) {
                 hatNow   = HidGamepad.Hat;
-                hatAckUp = HidGamepad.HatUp;
-                hatAckDn = HidGamepad.HatDown;
-                hatAckLt = HidGamepad.HatLeft;
-                hatAckRt = HidGamepad.HatRight;
+                hatIsUp = HidGamepad.HatUp;
+                hatIsDn = HidGamepad.HatDown;
+                hatIsLt = HidGamepad.HatLeft;
+                hatIsRt = HidGamepad.HatRight;
             }
             // Hat values run clockwise from 0 = up (1 up-right, 2 right … 7 up-left). Diagonals
             // count for both neighbours, so rolling from up to up-right fires Right but not Up
@@ -107,10 +107,10 @@ namespace TromboneChampAccessibility
             bool hatWasRt = _prevHat >= 1 && _prevHat <= 3;
             // Unity fallback reads the D-pad as joystick buttons 4–7. Any source reporting a press
             // sets the flag.
-            DPadUpDown    = RewiredDpad(RDPadUp)    || UnityDpad(KeyCode.JoystickButton4) || (hatAckUp && !hatWasUp);
-            DPadDownDown  = RewiredDpad(RDPadDown)  || UnityDpad(KeyCode.JoystickButton5) || (hatAckDn && !hatWasDn);
-            DPadLeftDown  = RewiredDpad(RDPadLeft)  || UnityDpad(KeyCode.JoystickButton6) || (hatAckLt && !hatWasLt);
-            DPadRightDown = RewiredDpad(RDPadRight) || UnityDpad(KeyCode.JoystickButton7) || (hatAckRt && !hatWasRt);
+            DPadUpDown    = RewiredDpad(RDPadUp)    || UnityDpad(KeyCode.JoystickButton4) || (hatIsUp && !hatWasUp);
+            DPadDownDown  = RewiredDpad(RDPadDown)  || UnityDpad(KeyCode.JoystickButton5) || (hatIsDn && !hatWasDn);
+            DPadLeftDown  = RewiredDpad(RDPadLeft)  || UnityDpad(KeyCode.JoystickButton6) || (hatIsLt && !hatWasLt);
+            DPadRightDown = RewiredDpad(RDPadRight) || UnityDpad(KeyCode.JoystickButton7) || (hatIsRt && !hatWasRt);
             // Stays -1 while HID is unavailable, so the first hat press after it appears counts as
             // new.
             _prevHat = hatNow;

@@ -357,11 +357,11 @@ namespace TromboneChampAccessibility
             if (_countdownDone || _countdownTargetNoteIndex >= _notes.Count)
                 return;
 
-            float phraseStartBeat = _notes[_countdownTargetNoteIndex].startBeat;
+            float targetNoteBeat = _notes[_countdownTargetNoteIndex].startBeat;
             // The window opens 4 beats before the target note and is clamped at beat 0. A note at
             // beat 6.5 ticks on beats 2, 3, 4 and 5. A note at beat 2 ticks only on beats 0 and 1.
-            float countdownStartBeat = Mathf.Max(0f, phraseStartBeat - CountdownBeats);
-            if (trackBeats >= phraseStartBeat)
+            float countdownStartBeat = Mathf.Max(0f, targetNoteBeat - CountdownBeats);
+            if (trackBeats >= targetNoteBeat)
             {
                 _countdownDone = true;
                 return;
@@ -369,7 +369,7 @@ namespace TromboneChampAccessibility
 
             int currentFloor = Mathf.FloorToInt(trackBeats);
             int windowStartFloor = Mathf.FloorToInt(countdownStartBeat);
-            int startFloor = Mathf.FloorToInt(phraseStartBeat);
+            int startFloor = Mathf.FloorToInt(targetNoteBeat);
 
             // Remembering the last beat value gives at most one tick per integer beat, however
             // many frames fall inside it.

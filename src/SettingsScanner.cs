@@ -457,20 +457,20 @@ namespace TromboneChampAccessibility
                 // becomes an option, and the selected index comes from previous_language_index.
                 if (entry.ControlField == "language_buttons")
                 {
-                    GameObject[] lb = value as GameObject[];
-                    if (lb != null && lb.Length > 0)
+                    GameObject[] languageButtons = value as GameObject[];
+                    if (languageButtons != null && languageButtons.Length > 0)
                     {
                         // Label
                         def.Label = ReadGameLocalized(hc, "settings_language_title");
                         if (string.IsNullOrEmpty(def.Label))
-                            def.Label = FindLanguageLabel(lb);
+                            def.Label = FindLanguageLabel(languageButtons);
 
                         // Options
                         def.ActionMethodName = entry.ActionMethod;
                         def.DropdownOptions = new List<string>();
-                        for (int i = 0; i < lb.Length; i++)
+                        for (int i = 0; i < languageButtons.Length; i++)
                         {
-                            string optText = GameTextReader.GetTextInChildren(lb[i]);
+                            string optText = GameTextReader.GetTextInChildren(languageButtons[i]);
                             // Buttons with no text are dropped, so an option's position can differ
                             // from its button's position in the array when any button is empty.
                             if (!string.IsNullOrEmpty(optText))
@@ -906,8 +906,8 @@ namespace TromboneChampAccessibility
             {
                 // A slider's panel may carry the caption as its own Text, so this is checked
                 // before any sibling search.
-                string firstChildText = GetValidText(parent.GetComponent<Text>(), excludeTexts);
-                if (firstChildText != null) return firstChildText;
+                string parentText = GetValidText(parent.GetComponent<Text>(), excludeTexts);
+                if (parentText != null) return parentText;
             }
 
             // Strategy A: Label is the first text child of the panel before the control
@@ -1132,8 +1132,8 @@ namespace TromboneChampAccessibility
 
                 // Skip if it's already attached to a control (parent check)
                 if (t.GetComponent<Selectable>() != null) continue;
-                var pp = t.transform.parent?.GetComponent<Selectable>();
-                if (pp != null) continue;
+                var parentSelectable = t.transform.parent?.GetComponent<Selectable>();
+                if (parentSelectable != null) continue;
             }
         }
     }

@@ -104,17 +104,17 @@ namespace TromboneChampAccessibility
 
         private void CacheReflection()
         {
-            const BindingFlags PublicInstance =
+            const BindingFlags Flags =
                 BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 
             Type gcType = typeof(GameControllerSwitch);
 
-            _leveldataField = gcType.GetField("leveldata", PublicInstance);
-            _tempoField = gcType.GetField("tempo", PublicInstance);
-            _noteoffsetField = gcType.GetField("noteoffset", PublicInstance);
-            _latencyOffsetField = gcType.GetField("latency_offset", PublicInstance);
-            _pausedField = gcType.GetField("paused", PublicInstance);
-            _quittingField = gcType.GetField("quitting", PublicInstance);
+            _leveldataField = gcType.GetField("leveldata", Flags);
+            _tempoField = gcType.GetField("tempo", Flags);
+            _noteoffsetField = gcType.GetField("noteoffset", Flags);
+            _latencyOffsetField = gcType.GetField("latency_offset", Flags);
+            _pausedField = gcType.GetField("paused", Flags);
+            _quittingField = gcType.GetField("quitting", Flags);
         }
 
         // ---- note / phrase building ----
@@ -396,7 +396,7 @@ namespace TromboneChampAccessibility
             float targetNoteBeat = _notes[_countdownTargetNoteIndex].startBeat;
             // Ticks fall on the whole beats from floor(target - 4) to floor(target) - 1. A target
             // at 10.5 ticks on beats 6, 7, 8 and 9.
-            float countdownEnd = Mathf.Max(0f, targetNoteBeat - CountdownBeats);
+            float countdownStart = Mathf.Max(0f, targetNoteBeat - CountdownBeats);
 
             if (trackBeats >= targetNoteBeat)
             {
@@ -405,7 +405,7 @@ namespace TromboneChampAccessibility
             }
 
             int currentWhole = Mathf.FloorToInt(trackBeats);
-            int rangeStart = Mathf.FloorToInt(countdownEnd);
+            int rangeStart = Mathf.FloorToInt(countdownStart);
             int rangeEnd = Mathf.FloorToInt(targetNoteBeat);
 
             if (currentWhole >= rangeStart && currentWhole < rangeEnd &&

@@ -27,7 +27,7 @@ namespace TromboneChampAccessibility.Handlers
         private bool _chestAnnounced;
         private bool _chestPrizeAnnounced;
         private bool _cardDetailAnnounced;
-        private int _cardDetailAction;
+        private int _cardDetailActionIndex;
         private enum CardDetailAction
         {
             Close,
@@ -94,8 +94,8 @@ namespace TromboneChampAccessibility.Handlers
                 if (!string.IsNullOrEmpty(toot)) counters.Add(toot);
                 if (!string.IsNullOrEmpty(turd)) counters.Add(turd);
                 if (counters.Count > 0) ScreenReader.SayQueued(string.Join(". ", counters.ToArray()));
-                string ownedPacks = GetAffordablePackCountText();
-                if (!string.IsNullOrEmpty(ownedPacks)) ScreenReader.SayQueued(ownedPacks);
+                string affordablePacks = GetAffordablePackCountText();
+                if (!string.IsNullOrEmpty(affordablePacks)) ScreenReader.SayQueued(affordablePacks);
                 AnnounceCurrent(false);
             }
 
@@ -891,7 +891,7 @@ namespace TromboneChampAccessibility.Handlers
             {
                 _cardDetailAnnounced = true;
                 BuildCardDetailActions();
-                _cardDetailAction = 0;
+                _cardDetailActionIndex = 0;
                 int idx = _controller.zoomedcard;
                 string name = GetCardName(idx);
                 string desc = GetCardDesc(idx);
@@ -911,16 +911,16 @@ namespace TromboneChampAccessibility.Handlers
             BuildCardDetailActions();
             int count = _cardDetailActions.Count;
             if (count == 0) return;
-            if (_cardDetailAction >= count) _cardDetailAction = 0;
+            if (_cardDetailActionIndex >= count) _cardDetailActionIndex = 0;
 
             if (InputHelper.NavDown || InputHelper.NavRight)
             {
-                _cardDetailAction = (_cardDetailAction + 1) % count;
+                _cardDetailActionIndex = (_cardDetailActionIndex + 1) % count;
                 AnnounceCardDetailAction();
             }
             else if (InputHelper.NavUp || InputHelper.NavLeft)
             {
-                _cardDetailAction = (_cardDetailAction + count - 1) % count;
+                _cardDetailActionIndex = (_cardDetailActionIndex + count - 1) % count;
                 AnnounceCardDetailAction();
             }
             else if (InputHelper.Confirm)
@@ -975,8 +975,8 @@ namespace TromboneChampAccessibility.Handlers
 
         private void AnnounceCardDetailAction()
         {
-            if (_cardDetailAction < 0 || _cardDetailAction >= _cardDetailActions.Count) return;
-            switch (_cardDetailActions[_cardDetailAction])
+            if (_cardDetailActionIndex < 0 || _cardDetailActionIndex >= _cardDetailActions.Count) return;
+            switch (_cardDetailActions[_cardDetailActionIndex])
             {
                 case CardDetailAction.Close: ScreenReader.SayQueued(Loc.Get("cards_detail_close")); break;
                 case CardDetailAction.Turd: ScreenReader.SayQueued(Loc.Get("cards_detail_turd")); break;
@@ -988,8 +988,8 @@ namespace TromboneChampAccessibility.Handlers
 
         private void ActivateCardDetailAction()
         {
-            if (_cardDetailAction < 0 || _cardDetailAction >= _cardDetailActions.Count) return;
-            switch (_cardDetailActions[_cardDetailAction])
+            if (_cardDetailActionIndex < 0 || _cardDetailActionIndex >= _cardDetailActions.Count) return;
+            switch (_cardDetailActions[_cardDetailActionIndex])
             {
                 case CardDetailAction.Close:
                     _controller.clickCloseButton();

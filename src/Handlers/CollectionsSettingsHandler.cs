@@ -295,9 +295,9 @@ namespace TromboneChampAccessibility.Handlers
                 var callsField = typeof(UnityEventBase).GetField("m_PersistentCalls",
                     BindingFlags.Instance | BindingFlags.NonPublic);
                 object calls = callsField != null ? callsField.GetValue(button.onClick) : null;
-                var list = calls != null ? calls.GetType().GetField("m_Calls",
+                var callListField = calls != null ? calls.GetType().GetField("m_Calls",
                     BindingFlags.Instance | BindingFlags.NonPublic) : null;
-                var callList = list != null ? list.GetValue(calls) as System.Collections.IList : null;
+                var callList = callListField != null ? callListField.GetValue(calls) as System.Collections.IList : null;
                 if (callList == null || index >= callList.Count || callList[index] == null) return false;
                 var argsField = callList[index].GetType().GetField("m_Arguments",
                     BindingFlags.Instance | BindingFlags.NonPublic);

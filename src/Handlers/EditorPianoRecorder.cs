@@ -184,10 +184,10 @@ namespace TromboneChampAccessibility.Handlers
             LevelEditorController.LevelEditorNote note = c.list_allnotes[index];
             SingleNoteController controller = note.note_controller; if (controller == null) return;
             const float max = 178.75f;
-            float upper = endpointPitch - controller.rectTransform_parent.anchoredPosition.y;
+            float endOffset = endpointPitch - controller.rectTransform_parent.anchoredPosition.y;
             // The slide end is clamped so its absolute height stays within ±178.75 of the centre
             // line, given relative to the note's start height.
-            float y = Mathf.Clamp(upper, -max - controller.rectTransform_parent.anchoredPosition.y, max - controller.rectTransform_parent.anchoredPosition.y);
+            float y = Mathf.Clamp(endOffset, -max - controller.rectTransform_parent.anchoredPosition.y, max - controller.rectTransform_parent.anchoredPosition.y);
             controller.rectTransform_dottwo.anchoredPosition3D = new Vector3(controller.rectTransform_dottwo.anchoredPosition.x, y, 0f);
             controller.checkPointTwoVals(); controller.calculatePositionValues();
             // The note is stored back into the list after its line is rendered.

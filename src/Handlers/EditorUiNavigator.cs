@@ -1108,8 +1108,8 @@ namespace TromboneChampAccessibility.Handlers {
         /// </summary>
         private static string ReadPanelTabCaption(LEGUITab tab) {
             try {
-                string selftText = GameTextReader.GetTextInChildren(tab.gameObject);
-                if (!string.IsNullOrEmpty(selftText)) return selftText;
+                string selfText = GameTextReader.GetTextInChildren(tab.gameObject);
+                if (!string.IsNullOrEmpty(selfText)) return selfText;
                 Transform parent = tab.transform.parent;
                 if (parent != null) {
                     Text[] texts = parent.GetComponentsInChildren<Text>(false);
@@ -1660,9 +1660,9 @@ namespace TromboneChampAccessibility.Handlers {
                         return Loc.Get("editor_timeline_lyric", index + 1, count, string.IsNullOrEmpty(lyricText) ? Loc.Get("editor_empty") : lyricText, lyric._position.ToString("F2"));
                     case 2:
                         LevelEditorController.LevelEditorSecondaryObject background = controller.list_allbgevents[index];
-                        string event1 = background._text1 != null ? GameTextReader.GetRenderedText(background._text1.gameObject) : null;
-                        if (string.IsNullOrEmpty(event1)) event1 = background._eventtype.ToString();
-                        return Loc.Get("editor_timeline_bgevent", index + 1, count, event1, background._position.ToString("F2"));
+                        string eventLabel = background._text1 != null ? GameTextReader.GetRenderedText(background._text1.gameObject) : null;
+                        if (string.IsNullOrEmpty(eventLabel)) eventLabel = background._eventtype.ToString();
+                        return Loc.Get("editor_timeline_bgevent", index + 1, count, eventLabel, background._position.ToString("F2"));
                     case 3:
                         LevelEditorController.LevelEditorSecondaryObject zone = controller.list_allimprovzones[index];
                         return Loc.Get("editor_timeline_improvzone", index + 1, count, zone._position.ToString("F2"), zone._length.ToString("F2"));

@@ -425,7 +425,7 @@ namespace TromboneChampAccessibility.Handlers
                 // An item matches only if every control reference and the file entry value are
                 // equal, so a file keeps focus even when its position changes after sorting or
                 // filtering.
-                int found = _items.FindIndex(x => (x.Entry == old.Entry &&
+                int found = _items.FindIndex(x => (x.QuickLink == old.QuickLink &&
                     x.Input == old.Input && x.Button == old.Button &&
                     x.FileEntry.Equals(old.FileEntry) && x.Dropdown == old.Dropdown && x.Toggle == old.Toggle));
                 // If the old item has gone, the index is clamped to the list. An empty list gives
@@ -472,7 +472,7 @@ namespace TromboneChampAccessibility.Handlers
             {
                 FileBrowserQuickLink link = value as FileBrowserQuickLink;
                 if (link != null && link.gameObject.activeInHierarchy)
-                    _items.Add(new Item { Kind = ItemKind.QuickLink, Entry = link });
+                    _items.Add(new Item { Kind = ItemKind.QuickLink, QuickLink = link });
             }
         }
 
@@ -525,7 +525,7 @@ namespace TromboneChampAccessibility.Handlers
             {
                 // Exceptions from the browser are swallowed, so a failed quick link leaves
                 // navigation running.
-                try { _browser.OnItemSelected(item.Entry, true); } catch { }
+                try { _browser.OnItemSelected(item.QuickLink, true); } catch { }
                 _refreshAfterFrame = Time.frameCount + 1;
             }
             else if (item.Kind == ItemKind.Entry && item.FileEntry.HasValue)
@@ -589,7 +589,7 @@ namespace TromboneChampAccessibility.Handlers
                 case ItemKind.Forward: text = Loc.Get("filebrowser_forward"); break;
                 case ItemKind.Up: text = Loc.Get("filebrowser_up"); break;
                 case ItemKind.MoreOptions: text = ReadButtonText(item.Button, "ui_options"); break;
-                case ItemKind.QuickLink: text = item.Entry != null ? item.Entry.Name : null; break;
+                case ItemKind.QuickLink: text = item.QuickLink != null ? item.QuickLink.Name : null; break;
                 case ItemKind.Path: text = Join(Loc.Get("filebrowser_path"), GameTextReader.StripRichText(item.Input.text)); break;
                 case ItemKind.Search: text = Join(Loc.Get("filebrowser_search"), GameTextReader.StripRichText(item.Input.text)); break;
                 case ItemKind.Filename: text = Join(Loc.Get("filebrowser_filename"), GameTextReader.StripRichText(item.Input.text)); break;
@@ -806,7 +806,7 @@ namespace TromboneChampAccessibility.Handlers
             public ItemKind Kind;
             public Button Button;
             public InputField Input;
-            public FileBrowserItem Entry;
+            public FileBrowserItem QuickLink;
             public FileSystemEntry? FileEntry;
             public Dropdown Dropdown;
             public Toggle Toggle;

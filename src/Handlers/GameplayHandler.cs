@@ -216,10 +216,10 @@ namespace TromboneChampAccessibility.Handlers
                 DebugLogger.LogState("AutoPlay: pointer not found, cannot init AutoTootController");
                 return;
             }
-            var tcc = pointerGO.AddComponent<AutoTootController>();
-            tcc.Init(_gc);
-            tcc.Enable();
-            ActiveAutoTootController = tcc;
+            var autoToot = pointerGO.AddComponent<AutoTootController>();
+            autoToot.Init(_gc);
+            autoToot.Enable();
+            ActiveAutoTootController = autoToot;
             DebugLogger.LogState("AutoPlay: AutoTootController initialized on pointer");
         }
 
@@ -769,15 +769,15 @@ namespace TromboneChampAccessibility.Handlers
             catch { }
         }
 
-        internal static float GetCurrentBeat(GameController _gc)
+        internal static float GetCurrentBeat(GameController gc)
         {
-            RectTransform nh = _noteholderrField?.GetValue(_gc) as RectTransform;
+            RectTransform nh = _noteholderrField?.GetValue(gc) as RectTransform;
             if (nh == null) return 0f;
 
-            float zeroX = GetFloat(_gc, _zeroxposField);
+            float zeroX = GetFloat(gc, _zeroxposField);
             if (zeroX <= 0f) zeroX = 60f;
 
-            int noteLen = GetInt(_gc, _defaultnotelengthField);
+            int noteLen = GetInt(gc, _defaultnotelengthField);
             if (noteLen <= 0) noteLen = 240;
 
             // The beat count is the scroll distance divided by note length. Example: zeroX 60,

@@ -447,11 +447,11 @@ namespace TromboneChampAccessibility.Handlers
                            || InputHelper.NavLeft || InputHelper.NavRight;
             if (panelInput)
             {
-                string labels = _controller.testing_zone_mouse_text != null
+                string mouseText = _controller.testing_zone_mouse_text != null
                     ? GameTextReader.GetRenderedText(_controller.testing_zone_mouse_text.gameObject)
                     : null;
-                if (!string.IsNullOrEmpty(labels))
-                    ScreenReader.SayQueued(labels);
+                if (!string.IsNullOrEmpty(mouseText))
+                    ScreenReader.SayQueued(mouseText);
             }
             else if (InputHelper.Confirm || InputHelper.Cancel)
             {
@@ -1072,10 +1072,10 @@ namespace TromboneChampAccessibility.Handlers
                         if (!string.IsNullOrEmpty(t) && !parts.Contains(t)) parts.Add(t);
                     }
 
-                    foreach (var tmp in child.GetComponentsInChildren<TextMesh>(true))
+                    foreach (var textMesh in child.GetComponentsInChildren<TextMesh>(true))
                     {
-                        if (!tmp.gameObject.activeInHierarchy) continue;
-                        string t = GameTextReader.GetText(tmp.gameObject);
+                        if (!textMesh.gameObject.activeInHierarchy) continue;
+                        string t = GameTextReader.GetText(textMesh.gameObject);
                         if (!string.IsNullOrEmpty(t) && !parts.Contains(t)) parts.Add(t);
                     }
 
@@ -1304,12 +1304,12 @@ namespace TromboneChampAccessibility.Handlers
         private bool IsQuitPanelOpen()
         {
             if (_controller == null) return false;
-            var fullquitpanel = typeof(HomeController).GetField(
+            var quitPanelField = typeof(HomeController).GetField(
                 "fullquitpanel",
                 BindingFlags.Instance | BindingFlags.Public);
-            if (fullquitpanel == null) return false;
+            if (quitPanelField == null) return false;
 
-            var go = fullquitpanel.GetValue(_controller) as GameObject;
+            var go = quitPanelField.GetValue(_controller) as GameObject;
             bool open = go != null && go.activeInHierarchy;
 
             // Announces only on the frame where the panel goes from closed to open. _quitOpen
@@ -1362,9 +1362,9 @@ namespace TromboneChampAccessibility.Handlers
             string[] result = new string[2];
             try
             {
-                var fullquitpanel = typeof(HomeController).GetField(
+                var quitPanelField = typeof(HomeController).GetField(
                     "fullquitpanel", BindingFlags.Instance | BindingFlags.Public);
-                var panel = fullquitpanel?.GetValue(_controller) as GameObject;
+                var panel = quitPanelField?.GetValue(_controller) as GameObject;
                 if (panel != null)
                 {
                     var buttons = panel.GetComponentsInChildren<UnityEngine.UI.Button>(true);

@@ -644,15 +644,15 @@ namespace TromboneChampAccessibility.Handlers
 
                 // The first poll records current values without speaking. Later polls announce
                 // only what changes.
-                bool wasSeeded = !_jukeboxObserved;
-                bool pairedStatus = _errorPopupWasVisible || _undoPopupWasVisible;
+                bool isFirstPoll = !_jukeboxObserved;
+                bool popupVisible = _errorPopupWasVisible || _undoPopupWasVisible;
                 // The filename only counts while audio is loaded. Clearing it on unload means
                 // reloading the same file is announced again.
                 bool filenameChanged = jukebox.audio_loaded && !string.IsNullOrEmpty(filename) && filename != _lastJukeboxFilename;
                 if (filenameChanged)
                 {
                     _lastJukeboxFilename = filename;
-                    if (!wasSeeded) ScreenReader.SayQueued(Loc.Get("editor_audio_file", filename));
+                    if (!isFirstPoll) ScreenReader.SayQueued(Loc.Get("editor_audio_file", filename));
                 }
                 else if (!jukebox.audio_loaded)
                 {
@@ -665,18 +665,18 @@ namespace TromboneChampAccessibility.Handlers
                     // The loaded-status line is suppressed when a new filename was just announced,
                     // or when an error or undo popup is showing, because that popup has already
                     // spoken the same event. It is still recorded, so it won't be spoken later.
-                    if (!wasSeeded && !filenameChanged && !pairedStatus)
+                    if (!isFirstPoll && !filenameChanged && !popupVisible)
                         ScreenReader.SayQueued(loaded);
                 }
                 if (!string.IsNullOrEmpty(speed) && speed != _lastJukeboxSpeed)
                 {
                     _lastJukeboxSpeed = speed;
-                    if (!wasSeeded) ScreenReader.SayQueued(Loc.Get("editor_audio_speed", speed));
+                    if (!isFirstPoll) ScreenReader.SayQueued(Loc.Get("editor_audio_speed", speed));
                 }
                 if (!string.IsNullOrEmpty(volume) && volume != _lastJukeboxVolume)
                 {
                     _lastJukeboxVolume = volume;
-                    if (!wasSeeded) ScreenReader.SayQueued(Loc.Get("editor_audio_volume", volume));
+                    if (!isFirstPoll) ScreenReader.SayQueued(Loc.Get("editor_audio_volume", volume));
                 }
                 _jukeboxObserved = true;
             }
@@ -1228,9 +1228,9 @@ namespace TromboneChampAccessibility.Handlers
                 object list = calls.GetType()
                     .GetField("m_Calls", BindingFlags.NonPublic | BindingFlags.Instance)
                     .GetValue(calls);
-                IList calls2 = list as IList;
-                if (calls2 == null || persistentIndex < 0 || persistentIndex >= calls2.Count) return null;
-                object call = calls2[persistentIndex];
+                IList callList = list as IList;
+                if (callList == null || persistentIndex < 0 || persistentIndex >= callList.Count) return null;
+                object call = callList[persistentIndex];
                 object args = call.GetType()
                     .GetField("m_Arguments", BindingFlags.NonPublic | BindingFlags.Instance)
                     .GetValue(call);
@@ -1270,11 +1270,11 @@ namespace TromboneChampAccessibility.Handlers
                 object list = calls.GetType()
                     .GetField("m_Calls", BindingFlags.NonPublic | BindingFlags.Instance)
                     .GetValue(calls);
-                IList calls2 = list as IList;
+                IList callList = list as IList;
                 // int.MinValue means no argument could be read. TryGetCopySelectionMarker rejects
                 // it because it is neither 0 nor 1.
-                if (calls2 == null || persistentIndex < 0 || persistentIndex >= calls2.Count) return int.MinValue;
-                object call = calls2[persistentIndex];
+                if (callList == null || persistentIndex < 0 || persistentIndex >= callList.Count) return int.MinValue;
+                object call = callList[persistentIndex];
                 object args = call.GetType()
                     .GetField("m_Arguments", BindingFlags.NonPublic | BindingFlags.Instance)
                     .GetValue(call);

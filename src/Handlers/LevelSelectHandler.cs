@@ -453,12 +453,12 @@ namespace TromboneChampAccessibility.Handlers
             if (!string.IsNullOrEmpty(head)) parts.Add(head);
             if (!string.IsNullOrEmpty(body)) parts.Add(body);
 
-            var filePathField = _modalConfirmFilePathField?.GetValue(_controller) as UnityEngine.UI.InputField;
+            var filePathInput = _modalConfirmFilePathField?.GetValue(_controller) as UnityEngine.UI.InputField;
             // The file path is included only while its input field is visible, which depends on
             // the current action.
-            if (filePathField != null && filePathField.gameObject.activeInHierarchy)
+            if (filePathInput != null && filePathInput.gameObject.activeInHierarchy)
             {
-                string filePath = GameTextReader.StripRichText(filePathField.text ?? string.Empty);
+                string filePath = GameTextReader.StripRichText(filePathInput.text ?? string.Empty);
                 if (!string.IsNullOrEmpty(filePath)) parts.Add(filePath);
             }
 

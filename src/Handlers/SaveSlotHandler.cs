@@ -410,17 +410,17 @@ namespace TromboneChampAccessibility.Handlers
             }
 
             string result = slotTitle;
-            var firstLabel = labels[_currentIndex];
-            var firstData = data[_currentIndex];
-            if (firstLabel != null && firstData != null)
+            var slotLabels = labels[_currentIndex];
+            var slotData = data[_currentIndex];
+            if (slotLabels != null && slotData != null)
             {
                 // Label and data children are paired by position. Using the smaller count skips
                 // unmatched extras, and pairs with an empty side are dropped.
-                int count = Mathf.Min(firstLabel.transform.childCount, firstData.transform.childCount);
+                int count = Mathf.Min(slotLabels.transform.childCount, slotData.transform.childCount);
                 for (int i = 0; i < count; i++)
                 {
-                    string label = GameTextReader.GetText(firstLabel.transform.GetChild(i).gameObject);
-                    string value = GameTextReader.GetText(firstData.transform.GetChild(i).gameObject);
+                    string label = GameTextReader.GetText(slotLabels.transform.GetChild(i).gameObject);
+                    string value = GameTextReader.GetText(slotData.transform.GetChild(i).gameObject);
                     if (!string.IsNullOrEmpty(label) && !string.IsNullOrEmpty(value))
                         result += ". " + label + " " + value;
                 }

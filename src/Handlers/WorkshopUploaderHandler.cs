@@ -560,10 +560,10 @@ namespace TromboneChampAccessibility.Handlers
             }
 
             bool submit = Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.KeypadEnter);
-            bool literalLineBreak = Input.GetKey(KeyCode.LeftControl) || Input.GetKey(KeyCode.RightControl);
+            bool controlHeld = Input.GetKey(KeyCode.LeftControl) || Input.GetKey(KeyCode.RightControl);
             // In a single-line field, Enter submits. In a multi-line field, Ctrl+Enter is needed,
             // so a plain Enter can add a line break.
-            if (submit && (input.lineType == InputField.LineType.SingleLine || literalLineBreak))
+            if (submit && (input.lineType == InputField.LineType.SingleLine || controlHeld))
             {
                 CommitInput(uploader, input);
             }
