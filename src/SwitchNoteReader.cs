@@ -480,12 +480,12 @@ namespace TromboneChampAccessibility
             {
                 string endName = NoteNames.FromY(n.endY);
                 // The length is spoken only for notes of one beat or longer.
-                if (n.durBeats >= 1f)
+                if (n.durBeats >= HoldThreshold)
                     return Loc.Get("notereader_slide", name, endName) + " " + Loc.BeatCount(n.durBeats);
                 return Loc.Get("notereader_slide", name, endName);
             }
 
-            if (n.durBeats >= 1f)
+            if (n.durBeats >= HoldThreshold)
                 return name + " " + Loc.BeatCount(n.durBeats);
             return name;
         }

@@ -226,7 +226,7 @@ namespace TromboneChampAccessibility.Handlers
                 case ItemScrollMode1:
                     var radio = _scrollRadioField?.GetValue(_lc) as RadioButtonGroup;
                     // Item indexes 1 and 2 map to radio modes 0 and 1.
-                    AnnounceScrollMode(_currentItem - 1, radio);
+                    AnnounceScrollMode(_currentItem - ItemScrollMode0, radio);
                     break;
                 case ItemReset:
                     ScreenReader.SayQueued(ReadButtonText("btn_reset"));

@@ -44,7 +44,7 @@ namespace TromboneChampAccessibility.Handlers
         private const int BtnCollections = 7;
         private const int BtnAutoPlay = 8;
         private const int BtnDelete = 9;
-        private int _subModeIndex = 0;
+        private int _subModeIndex = BtnPlay;
 
         // Cached reflection
         private FieldInfo _songindexField;
