@@ -901,7 +901,6 @@ namespace TromboneChampAccessibility
             _currentItems = null;
             _nativeSaveMethods.Clear();
             _openedCategoryPanel = null;
-            _categoryLabels = null;
         }
 
         private bool CanAcceptNativeInput()

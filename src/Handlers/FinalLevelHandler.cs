@@ -45,7 +45,7 @@ namespace TromboneChampAccessibility.Handlers
                     // first such slide, so each slide is read once even while two are active.
                     if (i <= _lastSlideIndex) continue;
                     _lastSlideIndex = i;
-                    string txt = GameTextReader.GetVisibleNonButtonText(child.gameObject);
+                    string txt = GameTextReader.GetVisibleNonButtonText(child);
                     if (!string.IsNullOrEmpty(txt))
                         ScreenReader.SayQueued(txt);
                     break;

@@ -78,7 +78,7 @@ namespace TromboneChampAccessibility.Handlers
                 // the last one read is spoken and the loop stops.
                 if (i <= _lastSlideIndex) continue;
                 _lastSlideIndex = i;
-                string text = GameTextReader.GetVisibleNonButtonText(child.gameObject);
+                string text = GameTextReader.GetVisibleNonButtonText(child);
                 if (!string.IsNullOrEmpty(text))
                 {
                     DebugLogger.Log(LogCategory.Handler, $"Story slide {i}: {text}");

@@ -223,7 +223,7 @@ namespace TromboneChampAccessibility.Handlers
                 _mode = (PlayMode)(((int)_mode + 1) % 3);
                 _currentPianoIndex = -1;
                 _autoCorrectPreviousKey = -1;
-                ScreenReader.SayQueued(Loc.Get("mode_switched", new object[] { ModeName() }));
+                ScreenReader.SayQueued(Loc.Get("mode_switched", ModeName()));
             }
         }
 

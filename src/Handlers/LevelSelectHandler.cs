@@ -575,7 +575,7 @@ namespace TromboneChampAccessibility.Handlers
                 case BtnTurbo:
                 {
                     string name = ReadButtonLabel(_btnturboField) ?? Loc.Get("levelselect_turbo");
-                    string state = GlobalVariables.turbomode ? ToggleText(true) : ToggleText(false);
+                    string state = ToggleText(GlobalVariables.turbomode);
                     return name + ": " + state;
                 }
                 case BtnPractice:
@@ -593,7 +593,7 @@ namespace TromboneChampAccessibility.Handlers
                 case BtnFavorite:
                 {
                     string name = ReadButtonLabel(_btnFavFullField) ?? Loc.Get("levelselect_favorite");
-                    string state = IsFavorite() ? ToggleText(true) : ToggleText(false);
+                    string state = ToggleText(IsFavorite());
                     return name + ": " + state;
                 }
                 case BtnSort:
@@ -602,7 +602,7 @@ namespace TromboneChampAccessibility.Handlers
                 case BtnCollections: return Loc.Get("levelselect_collections");
                 case BtnAutoPlay:
                 {
-                    string s = GameplayHandler.AutoPlayEnabled ? ToggleText(true) : ToggleText(false);
+                    string s = ToggleText(GameplayHandler.AutoPlayEnabled);
                     return Loc.Get("levelselect_autoplay", s);
                 }
                 case BtnDelete:     return ReadButtonLabel(_btnDelFullField) ?? Loc.Get("levelselect_delete");
