@@ -9,7 +9,7 @@ using Drag = LEHorizontalDragHandler.draggableType;
 
 namespace Tests
 {
-    /// <summary>The level editor (issue 10): the mod's editor handlers over the stand-in editor.</summary>
+    /// <summary>The level editor: the mod's editor handlers over the stand-in editor.</summary>
     public class EditorTests : ModTest
     {
         static T Add<T>(string name, GameObject parent = null) where T : Component => Obj(name, parent).AddComponent<T>();
@@ -75,7 +75,7 @@ namespace Tests
             return Path.Combine(dir, "level.tmb");
         }
 
-        // Job 1: readouts of the track, selection, playhead, playback, grid, feedback and settings.
+        // Readouts of the track, selection, playhead, playback, grid, feedback and settings.
         [Fact]
         public void Readouts_follow_the_editor()
         {
@@ -140,7 +140,7 @@ namespace Tests
             AssertSaid(Loc.Get("editor_autotoot", Loc.Get("toggle_on")), Loc.Get("editor_zoom", "3"));
         }
 
-        // Job 2: modal windows, the package dialog, the lyric and background-event popups, the copy menu
+        // Modal windows, the package dialog, the lyric and background-event popups, the copy menu
         // and the editor's own text fields.
         [Fact]
         public void Dialogs_and_popups_are_read_and_driven()
@@ -229,7 +229,7 @@ namespace Tests
             Assert.Equal(140f, c.lvl_tempo);
         }
 
-        // Job 3: browse mode's groups, commands, the timeline, a prompt and the extra shortcuts.
+        // Browse mode's groups, commands, the timeline, a prompt and the extra shortcuts.
         [Fact]
         public void Browse_mode_reads_and_runs_commands()
         {
@@ -301,7 +301,7 @@ namespace Tests
             Heard(Loc.Get("editor_ui_toggle_tooltip"));
         }
 
-        // Job 4: the piano recorder.
+        // The piano recorder.
         [Fact]
         public void Piano_recorder_records_selects_deletes_and_undoes()
         {
@@ -339,7 +339,7 @@ namespace Tests
             AssertSaid(Loc.Get("editor_piano_preview"));
         }
 
-        // Job 5: during playback with auto-toot off the arrows steer the pointer and hold the mouse back.
+        // During playback with auto-toot off the arrows steer the pointer and hold the mouse back.
         [Fact]
         public void Arrows_steer_the_pointer_during_playback()
         {
@@ -361,7 +361,7 @@ namespace Tests
             Assert.Equal(0f, c.pointer_rect.anchoredPosition.y);
         }
 
-        // Job 6: event chains saved beside the level, listed, inserted, renamed and deleted.
+        // Event chains saved beside the level, listed, inserted, renamed and deleted.
         [Fact]
         public void Event_chains_are_saved_inserted_renamed_and_deleted()
         {
@@ -422,7 +422,7 @@ namespace Tests
         }
 
 
-        // Job 7: the workshop uploader's form, its fields, the file browser hand-over, an error, Upload and Close.
+        // The workshop uploader's form, its fields, the file browser hand-over, an error, Upload and Close.
         [Fact]
         public void Workshop_uploader_form_is_read_edited_and_submitted()
         {
@@ -499,7 +499,7 @@ namespace Tests
             Assert.False(window.activeSelf);
         }
 
-        // Job 8: Ctrl+O opens the file browser on the level's folder; picking a file loads it.
+        // Ctrl+O opens the file browser on the level's folder; picking a file loads it.
         [Fact]
         public void Ctrl_O_loads_a_level_through_the_file_browser()
         {

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Issue 11: a gamepad drives the title screen the way the arrows and Enter do.</summary>
+    /// <summary>A gamepad drives the title screen the way the arrows and Enter do.</summary>
     public class GamepadTests : ModTest
     {
         [Fact]
@@ -67,7 +67,7 @@ namespace Tests
             Console.SetOut(log);
             try
             {
-                TitleScreenController title = StartTests.TitleScreen();
+                StartTests.TitleScreen();
                 Frames(2);
                 Tap(KeyCode.DownArrow);
                 Assert.Equal("Quit", Spoken.Last());

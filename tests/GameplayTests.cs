@@ -106,7 +106,7 @@ namespace Tests
 
         static void Near(double expected, double actual, double tolerance) => Assert.InRange(actual, expected - tolerance, expected + tolerance);
 
-        // ---------- issue 9, job 1 ----------
+        // ---------- song start ----------
 
         [Fact]
         public void SongSpeaksStartModeCycleImprovLyricsAndScore()
@@ -138,7 +138,7 @@ namespace Tests
             Assert.Equal("points", SceneManager.GetActiveScene().name);
         }
 
-        // ---------- issue 9, job 2 ----------
+        // ---------- keyboard play ----------
 
         [Fact]
         public void KeyboardPlaysInOriginalAutoCorrectAndFreePlay()
@@ -187,7 +187,7 @@ namespace Tests
             Assert.Equal("gameplay", SceneManager.GetActiveScene().name);
         }
 
-        // ---------- issue 9, job 3 ----------
+        // ---------- note reader ----------
 
         [Fact]
         public void NoteReaderSpeaksPhrasesAndSoundsGuideToneAndCountIn()
@@ -224,7 +224,7 @@ namespace Tests
                 + Loc.Get("notereader_slide", "C5", "C4") + " " + Loc.BeatCount(2)), Spoken);
         }
 
-        // ---------- issue 9, job 4 ----------
+        // ---------- Switch controller ----------
 
         [Fact]
         public void SwitchSongPlaysModesNoteReaderAndSilencesPlayersWhilePaused()
@@ -279,7 +279,7 @@ namespace Tests
             Assert.True(Said(Loc.Get("gameplay_finished")));
         }
 
-        // ---------- issue 9, job 5 ----------
+        // ---------- pause menu ----------
 
         static PauseCanvasController PauseMenu(GameController gc)
         {
@@ -361,7 +361,7 @@ namespace Tests
             Assert.False(pc.gameObject.activeSelf);
         }
 
-        // ---------- issue 9, job 6 ----------
+        // ---------- results screen ----------
 
         static PointSceneController Results()
         {
@@ -443,7 +443,7 @@ namespace Tests
             Assert.Equal("retry", ps.clicked);
         }
 
-        // ---------- issue 5: AutoPlay ----------
+        // ---------- AutoPlay ----------
 
         [Fact]
         public void AutoPlayPlaysEachNoteAndReturnsToLevelSelect()
@@ -485,7 +485,7 @@ namespace Tests
             }
         }
     
-        // ---------- rules the jobs rest on ----------
+        // ---------- shared rules ----------
 
         [Fact]
         public void AutoCorrectFollowsConnectedNotesOnlyAndBreaksOnKeyChange()

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Issue 7: the home menu, its popups, the settings and their panels, each through the loaded mod.</summary>
+    /// <summary>The home menu, its popups, the settings and their panels, each through the loaded mod.</summary>
     public class HomeTests : ModTest
     {
         static HomeController Home()
@@ -23,7 +23,7 @@ namespace Tests
             return b;
         }
 
-        // ---- Job 1: main menu ----
+        // ---- main menu ----
 
         [Fact]
         public void MainMenu_ReadsButtonsWrapsAndClicks()
@@ -63,7 +63,7 @@ namespace Tests
             Heard(Loc.Get("settings_opened"), "Audio");
         }
 
-        // ---- Job 2: home popups ----
+        // ---- home popups ----
 
         [Fact]
         public void Popups_ReadAndCloseThroughTheGame()
@@ -134,7 +134,7 @@ namespace Tests
             Assert.Contains("quitApp", hc.calls);
         }
 
-        // ---- Job 3: how to play ----
+        // ---- how to play ----
 
         [Fact]
         public void HowToPlay_ReadsPagesAndTurnsThemThroughTheGame()
@@ -161,7 +161,7 @@ namespace Tests
             Assert.False(hc.howtoplaypanel.activeSelf);
         }
 
-        // ---- Job 4: credits and extended credits ----
+        // ---- credits and extended credits ----
 
         [Fact]
         public void Credits_ReadTextAndDriveExtendedPages()
@@ -199,7 +199,7 @@ namespace Tests
             Assert.False(hc.fullcreditspanel.activeSelf);
         }
 
-        // ---- Job 5: settings ----
+        // ---- settings ----
 
         [Fact]
         public void Settings_CategoriesRowsValuesAndClosing()
@@ -305,7 +305,7 @@ namespace Tests
             Assert.Equal(1, hc.previous_language_index);
         }
 
-        // ---- Job 6: latency calibration ----
+        // ---- latency calibration ----
 
         [Fact]
         public void Calibration_SliderScrollModesResetAndConfirm()
@@ -352,7 +352,7 @@ namespace Tests
             Assert.Equal(new[] { "clickConfirm" }, lc.calls);
         }
 
-        // ---- Job 7: audio buffer ----
+        // ---- audio buffer ----
 
         [Fact]
         public void Buffer_OpenedFromSettingsAdjustsAndApplies()
@@ -381,7 +381,7 @@ namespace Tests
             Assert.True(hc.fullsettingspanel.activeSelf);
         }
 
-        // ---- Job 8: keyboard bindings ----
+        // ---- keyboard bindings ----
 
         [Fact]
         public void KeyBindings_GridOrderToggleAndSave()
@@ -416,7 +416,7 @@ namespace Tests
             Assert.False(hc.controlspanel_keyboard.activeSelf);
         }
 
-        // ---- Job 9: collections settings ----
+        // ---- collections settings ----
 
         [Fact]
         public void Collections_RowsEditingPopupsAndSaveClose()
@@ -483,7 +483,7 @@ namespace Tests
             Assert.False(hc.customspanel.activeSelf || hc.fullsettingspanel.activeSelf);
         }
 
-        // ---- Job 10: file browser from the collections page ----
+        // ---- file browser from the collections page ----
 
         [Fact]
         public void FileBrowser_ListsFoldersEditsRenamesAndPicks()
@@ -549,7 +549,7 @@ namespace Tests
             Frames(1);
         }
 
-        // ---- Rules the jobs rest on ----
+        // ---- shared rules ----
 
         [Fact]
         public void Home_OverlaysTakeKeysFirstAndHiddenThingsAreNotOffered()

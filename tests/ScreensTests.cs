@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Issue 6: boot, save slots, story and the small screens, each through the loaded mod.</summary>
+    /// <summary>Boot, save slots, story and the small screens, each through the loaded mod.</summary>
     public class ScreensTests : ModTest
     {
         static T Screen<T>(string scene) where T : Component
@@ -397,7 +397,7 @@ namespace Tests
             Assert.True(p.returnedhome);
         }
 
-        // ----- rules the jobs rest on -----
+        // ----- shared rules -----
 
         [Fact]
         public void VesselEscape_AnswersOrIsSwallowedBeforeTheGameLeaves()

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Issue 4: the mod as MelonLoader starts it, on the title screen the example shows.</summary>
+    /// <summary>The mod as MelonLoader starts it, on the title screen the example shows.</summary>
     public class StartTests : ModTest
     {
         /// <summary>The title scene laid out as the example does: Play and Quit buttons, GUI object, version text.</summary>
