@@ -1271,8 +1271,7 @@ namespace TromboneChampAccessibility.Handlers
                     AnnounceDemonButton(btn1, btn2);
                 }
 
-                int btnCount = (btn1 && btn2) ? 2 : 1;
-                if (btnCount == 2)
+                if (btn1 && btn2)
                 {
                     if (InputHelper.NavUp || InputHelper.NavDown)
                     {
